@@ -1,0 +1,328 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using Com.Google.Android.Exoplayer2;
+using Android.Net;
+using System.Collections.Generic;
+using Com.Google.Android.Exoplayer2.Upstream;
+using Android.Media;
+using Java.Util;
+using Square.OkHttp3;
+using System.Net.Http;
+using System.Linq;
+using System.Net.Security;
+using System.Threading;
+using Java.IO;
+using Java.Net;
+using Com.Google.Android.Exoplayer2.Ext.Okhttp;
+using Xamarin.Essentials;
+using System.Security.Cryptography.X509Certificates;
+
+namespace FenleVan
+{
+
+    /// <summary>
+    /// ExoPlayer data source: URIs not ending with the stream suffix go to OkHttp, and the rest are
+    /// fetched directly over connections checked by Pinning.Validate.
+    /// </summary>
+    public class DataSource : BaseDataSource
+    {
+        OkHttpDataSource _dash;
+        int _responseCode;
+        DataSpec _dataSpec;
+        long _bytesToRead, _bytesRead;
+        Response _response;
+        Stream _file;
+        static SocketsHttpHandler _handler;
+        static HttpClient _client;
+        public PlaybackSession session;
+
+        public override Android.Net.Uri Uri => Android.Net.Uri.Parse(uriString);
+
+        public string uriString;
+
+        HashSource _hashSource;
+
+        bool _isLegacy = true;
+        CancellationTokenSource _cancallationToken = new CancellationTokenSource();
+        bool _isActive = true;
+        int _statusCode = 200;
+        bool _isReady = true;
+#pragma warning disable
+        HttpResponseMessage _containerResponse;
+#pragma warning restore
+
+        /// <summary>
+        /// Compares every byte, without stopping early, so the time taken does not depend on where
+        /// the first difference is.
+        /// </summary>
+        private static bool bytesEqual(byte[] first, byte[] second)
+        {
+            if (first == null || second == null)
+            {
+                return false;
+            }
+            bool equal = first.Length == second.Length;
+            for (int i = 0; i < first.Length && i < second.Length; i++)
+            {
+                equal &= first[i] == second[i];
+            }
+            return equal;
+        }
+
+		public DataSource(bool p0, ICallFactory p1) : base(p0)
+        {
+			_dash = new OkHttpDataSource(p1, WebInfo.UserAgent);
+        }
+
+		public DataSource(bool p0, ICallFactory p1, HashSource hashSource) : this(p0, p1)
+		{
+			_hashSource = hashSource;
+
+			// The handler and client are static and built once, then shared by all instances;
+			// concurrent first construction is not synchronized.
+			if(_handler == null)
+			{
+				_handler = new SocketsHttpHandler();
+				_handler.SslOptions.RemoteCertificateValidationCallback = ValidateServerCertificate;
+				_handler.AutomaticDecompression = DecompressionMethods.All;
+				_client = new HttpClient(_handler);
+				_client.BaseAddress = new System.Uri(Strings.Values.baseAddress());
+			}
+		}
+
+		public override long Open(DataSpec p0)
+		{
+			try
+			{
+				uriString = p0.Uri.ToString();
+				// The mode is chosen for each Open call, and Read, Close, ResponseCode and headers
+				// all follow the same flag.
+				_isLegacy = !uriString.EndsWith(Strings.Values.streamSuffix());
+
+				if (_isLegacy)
+				{
+					return _dash.Open(p0);
+				}
+
+				var position = p0.Position;
+				var length = p0.Length;
+
+				_bytesToRead = _bytesRead = 0;
+
+				TransferInitializing(p0);
+
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Strings.Values.streamScheme() + p0.Uri.Host + Encoding.UTF8.GetString(_hashSource.getHash(0)).Substring(4));
+
+                request.AllowReadStreamBuffering = false;
+
+                request.Timeout = 20000;
+                request.AutomaticDecompression = DecompressionMethods.GZip;
+
+				request.ServerCertificateValidationCallback = Pinning.Validate;
+				request.UserAgent = WebInfo.UserAgent;
+
+                if (length != -1)
+                {
+                    // Whole-file requests with position 0 and length MaxValue send no Range
+                    // header. position is cast to int, so offsets beyond 2 GB overflow.
+                    if (position != 0 || length != long.MaxValue)
+                    {
+                        request.AddRange((int)position, length);
+                    }
+                }
+
+				var response = (HttpWebResponse)request.GetResponse();
+				_statusCode = (int)response.StatusCode;
+
+				_file = response.GetResponseStream();
+
+				var contentLength = response.ContentLength;
+				// The requested length wins over Content-Length. -1 means unknown, and Read then
+				// keeps going until the stream ends.
+				_bytesToRead = p0.Length != -1 ? p0.Length : contentLength != -1 ? contentLength : -1;
+
+				TransferStarted(p0);
+
+				return _bytesToRead;
+			}
+			catch (Exception e)
+			{
+				// On failure this returns 0, or the length already set, instead of throwing, so
+				// the player sees an empty source rather than an error.
+				return _bytesToRead;
+			}
+		}
+
+        void fillResponseHeaders()
+        {
+            _responseHeaders = _containerResponse?.Headers.Select(header => header.Key).ToDictionary(key => key, CreateValueList);
+
+            var additionalHeaders = _containerResponse?.Content.Headers.Select(header => header.Key).ToDictionary(key => key, GenerateValues);
+
+            foreach (var kvp in additionalHeaders)
+            {
+                _responseHeaders.Add(kvp.Key, kvp.Value);
+            }
+        }
+
+        public override int Read(byte[] buffer, int offset, int length)
+        {
+            try
+            {
+                if (_isLegacy)
+                {
+                    try { return _dash.Read(buffer, offset, length); }
+                    catch(Exception e) { return 0; }
+                }
+
+                if (length == 0)
+                {
+                    return 0;
+                }
+
+                // Once the known length has been read, this returns -1 (end of input) without
+                // touching the stream.
+                if (_bytesToRead != -1)
+                {
+                    var bytesRemaining = _bytesToRead - _bytesRead;
+                    if (bytesRemaining == 0)
+                    {
+                        return -1;
+                    }
+                    length = (int)Math.Min(length, bytesRemaining);
+                }
+
+                if (_file == null)
+                {
+                    return 0;
+                }
+
+                int numbRead;
+
+                try
+                {
+                    numbRead = _file.Read(buffer, offset, length);
+                }
+                catch(Java.IO.IOException e)
+                {
+                    // Read errors return 0 bytes instead of ending the stream, so the player may
+                    // retry the read.
+                    return 0;
+                }
+                if (numbRead <= 0)
+                {
+                    return -1;
+                }
+
+                _bytesRead += numbRead;
+
+                BytesTransferred(numbRead);
+
+                return numbRead;
+            }
+            catch (Exception e)
+            {
+                return 0;
+            }
+        }
+
+		/// <summary>
+		/// Accepts the server when any certificate in the chain has a public key whose Base64 form
+		/// is in Helper.Pins; normal chain and name errors are ignored.
+		/// </summary>
+		private bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
+		{
+			try
+			{
+				foreach (X509ChainElement element in chain.ChainElements)
+				{
+					try
+					{
+						if (Helper.Pins.Contains(Convert.ToBase64String(element.Certificate.PublicKey.EncodedKeyValue.RawData)))
+							return true;
+					}
+					catch (Exception exp)
+					{
+					}
+				}
+			}
+			catch(Exception exp)
+			{
+			}
+			return false;
+		}
+
+		public override void Close()
+        {
+			_dash.Close();
+
+            try
+            {
+				if (_cancallationToken != null)
+				{
+					// Cancelled once and then set to null, so a second Close skips this step.
+					_cancallationToken.Cancel();
+					_cancallationToken = null;
+				}
+			}
+			catch(Exception e)
+            {}
+
+			// TransferEnded is raised only for streams that were opened, so it pairs with
+			// TransferStarted from Open.
+			if (_file != null)
+			{
+				TransferEnded();
+				_file.Close();
+				_file = null;
+			}
+		}
+
+		public IDictionary<string, IList<string>> getResponseHeaders()
+		{
+			IDictionary<string, IList<string>> map = null;
+			try
+			{
+				if (_isLegacy)
+				{
+					map = _dash.ResponseHeaders;
+				}
+				else
+				{
+					map = _responseHeaders;
+				}
+			}
+			catch(Exception e)
+			{
+
+			}
+			return map;
+		}
+
+		public int ResponseCode => _isLegacy ? _dash.ResponseCode : _statusCode;
+
+		internal void AddListener(ITransferListener transferListener)
+		{
+			if (_isLegacy)
+			{
+				_dash.AddTransferListener(transferListener);
+				return;
+			}
+			AddTransferListener(transferListener);
+		}
+
+		private IList<string> CreateValueList(string key)
+		{
+            return (IList<string>)_containerResponse.Headers.GetValues(key);
+		}
+
+        private IList<string> GenerateValues(string key)
+        {
+			return (IList<string>)_containerResponse.Content.Headers.GetValues(key);
+        }
+
+		private Dictionary<string, IList<string>> _responseHeaders;
+	}
+}

@@ -1,0 +1,152 @@
+#pragma warning disable 0219, 0169, 0105
+using at = b.at;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace 쫟
+{
+    /// <summary>
+    /// Startup settings step. It fetches and decrypts the settings, applies the identity and
+    /// version checks, stores server fields, and reports 1, 0 or -1 to the activity.
+    /// </summary>
+    class 쭔 : 쬹
+    {
+        public class Defaults
+        {
+            public static string 쬜쬶 = at.쬒쭋();
+            public static string 쬜쫲 = at.쬒쫵();
+            public static string 쬜쬾 = at.쬵() + 쬜쫲 + at.쬒쬺();
+            public static string 쬜쫝 = at.쬵();
+            public static int 쬜쬅 = 7;
+            public static string 쬜쬦 = at.쬒쫱();
+
+            public static string 쬜쬹 = at.쬒쫥();
+            public static string 쬜쫢 = at.쬵();
+            public static int 쬜쬪 = 7;
+            public static string 쬜쫧 = at.쬒쫱();
+        }
+
+        private 쭓 activity;
+        public 쭔(쭓 activity)
+        {
+            this.activity = activity;
+        }
+        public override void 쫟()
+        {
+            // Stays 0, meaning failure, unless the whole second stage succeeds.
+            int num = 0;
+            if (!activity.쬶())
+            {
+                try
+                {
+                    string response;
+                    int partLength = 0;
+                    int partIndex = 0;
+
+                    // Clears the two values before they are rebuilt for the first decryption.
+                    쭒();
+
+                    쬽.쫿 = string.Empty;
+                    쫤.쫟(쫤.쭒쫙, 쫤.쭒(쫤.쫟(쫤.쫟(쫤.쭒쭑[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { 쫤.쭒쬲, 쫤.쭒쬭, 쫤.쭒쬱 })));
+                    쫤.쫟(쫤.쭒쫙, 쫤.쭒쬓.ToString());
+                    response = 쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬈()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = 쫤.쬀(쫤.쫟(response, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    // Indices 1 to 6 are read without a length check, so a short response throws
+                    // and reports 0. Fields from index 8 on are optional.
+                    string[] strArrays = response.Split(new string[] { 쭉.쭒쬿 }, StringSplitOptions.None);
+                    쫤.쭒쬁 = strArrays[1].Split(new string[] { 쭉.쭒쬐 }, StringSplitOptions.None);
+                    쫤.쭒쭌 = strArrays[2].Split(new string[] { 쭉.쭒쭗 }, StringSplitOptions.None);
+                    쫤.쫟(쫤.쭒쭑[int.Parse(at.쫻())], at.쫽(), strArrays[5]);
+                    쫤.쫟(쫤.쭒쭑[int.Parse(at.쫻())], at.쬮(), strArrays[6]);
+                    쫤.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : at.쬪());
+                    if (strArrays.Length > 9 && !string.IsNullOrEmpty(strArrays[9]))
+                        this.activity.쭒쬪.AddRange(strArrays[9].Split('#'));
+                    if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
+                        this.activity.쭒쫢.AddRange(strArrays[10].Split('#'));
+                    // Only two flag characters are read, yet the guard requires more than two.
+                    if (strArrays.Length > 11 && strArrays[11].Length > 2)
+                    {
+                        this.activity.쭒쫧 = strArrays[11][0] == '1';
+                        this.activity.쭒쭉 = strArrays[11][1] == '1';
+                    }
+                    if (strArrays.Length > 12)
+                        쫤.쭒쬧 = strArrays[12] != at.쫠();
+                    // A non-empty identity field that matches neither accepted value rejects with
+                    // -1.
+                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != at.쬒쬌() && strArrays[3] != this.activity.쭅())
+                    {
+                        this.activity.쫪(-1);
+                        return;
+                    }
+                    int num1;
+                    // A required version above the app's own value also rejects with -1.
+                    if (int.TryParse(strArrays[4], out num1) && num1 > 쭅.쫡)
+                    {
+                        this.activity.쫪(-1);
+                        return;
+                    }
+                    쫤.쫟(strArrays, this.activity);
+                    // Field 0 supplies the source for the second fetch. The values are reset and
+                    // rebuilt before it is decrypted.
+                    response = 쫤.쫟((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
+                    쭒();
+                    쫤.쫟(쫤.쭒쫙, 쫤.쭒(쫤.쫟(쫤.쫟(쫤.쭒쭑[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { 쫤.쭒쬲, 쫤.쭒쬭, 쫤.쭒쬱 })));
+                    쫤.쫟(쫤.쭒쫙, 쫤.쭒쬓.ToString());
+                    response = 쫤.쬀(쫤.쫟(response, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    if (!string.IsNullOrEmpty(response))
+                    {
+                        // The first two characters set a fixed field width. With width 10 and
+                        // offset k, the four names read characters k to k+9, k+10 to k+19, and so
+                        // on.
+                        partLength = int.Parse(response.Substring(0, 2));
+                        partIndex = 0;
+                        쫤.쫟<string>(new string[] { at.쬒쬶(), at.쬒쬾(), at.쬒쬅(), at.쬒쬹() }, new Action<string>((string name) =>
+                        {
+                            Type type = 쫤.쭒쭑[int.Parse(at.쫻())];
+                            int offset = int.Parse(at.쭑());
+                            // partIndex advances once per name, so the order of the name array
+                            // fixes which slice each name gets.
+                            쫤.쫟(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
+                        }
+                        ));
+                        // A failure here is swallowed and does not change the success result.
+                        try
+                        {
+                            if (!Directory.Exists(쭓.쭒쫼) || !Directory.Exists(쭓.쭒쫴))
+                            {
+                                strArrays = 쫤.쬀(쫤.쫟(쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬹()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString(), 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString())).Split(new string[] { at.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
+                                strArrays = strArrays[1].Split(new string[] { at.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
+                                쭓.쭒쬢 = strArrays[0].Replace(at.쬼(), at.쬠());
+                                쭓.쭒쫣 = strArrays[1].Replace(at.쬼(), at.쬠());
+                            }
+                        }
+                        catch (Exception)
+                        {
+                        }
+                        num = 1;
+                    }
+                }
+                catch (Exception)
+                {
+                    num = 0;
+                }
+            }
+            if (num == 0)
+            {
+                // On failure, 쬉 is replaced with a fresh instance before reporting.
+                this.activity.쬉?.Dispose();
+                this.activity.쬉 = new 쫧();
+                this.activity.쬉.쫟(0, 0);
+            }
+            this.activity.쫪(num);
+        }
+        public static void 쭒()
+        {
+            쫤.쭒(쫤.쭒쫙, at.쬵());
+            쫤.쭒(쫤.쭒쬱, at.쬵());
+        }
+    }
+}

@@ -1,0 +1,202 @@
+#pragma warning disable 0219, 0169, 0105
+using at = b.at;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace 쫟
+{
+    /// <summary>
+    /// Runs the channel load: it reads and decrypts a remote list, joins it with three bundled
+    /// lookup files, and reports the three grouped sections to the activity. It reports exactly
+    /// once, with '1' and the data or with '0' and nulls.
+    /// </summary>
+    class 쭎 : 쬹
+    {
+        private 쭓 activity;
+        public static string 쬎쬬;
+        public 쭎(쭓 activity)
+        {
+            this.activity = activity;
+        }
+        public override void 쫟()
+        {
+            // When this check returns true, loading is skipped and only the failure report is
+            // sent.
+            if (!activity.쬶())
+            {
+                try
+                {
+                    쬎쬬 = 쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬾()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
+                    // Decrypts the fetched text. An empty result falls through to the failure
+                    // report below.
+                    쬎쬬 = 쫤.쬀(쫤.쫟(쬎쬬, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    if (!string.IsNullOrEmpty(쬎쬬))
+                    {
+                        string text = 쫤.쫟(at.쬒쬬());
+                        string texts = 쫤.쫟(at.쬒쭐());
+                        string texts1 = 쫤.쫟(at.쬒쫳());
+                        // The bundled asset is copied only when the local file is missing, so an
+                        // existing local copy is never overwritten.
+                        if (!File.Exists(text))
+                            쫤.쫟(activity.Assets.Open(at.쬒쬬()), text);
+                        if (!File.Exists(texts))
+                            쫤.쫟(activity.Assets.Open(at.쬒쭐()), texts);
+                        if (!File.Exists(texts1))
+                            쫤.쫟(activity.Assets.Open(at.쬒쫳()), texts1);
+                        string[] strArrays = File.ReadAllText(text).Split('@');
+                        // Link table entries are "id#value" separated by '@'. A duplicate id or a
+                        // non-numeric id throws, and the outer catch turns that into a failure
+                        // report.
+                        Dictionary<ulong, string> dictionaries = (
+                            from a in File.ReadAllText(texts1).Split('@')
+                            where a.Length > 0
+                            select a.Split('#')).ToDictionary<string[], ulong, string>((string[] a) => ulong.Parse(a[0]), (string[] a) => a[1]);
+                        Dictionary<int, string> nums = new Dictionary<int, string>();
+                        // Label table with the same "id#text" layout. Empty entries are skipped,
+                        // but a duplicate key makes Add throw.
+                        string[] strArrays1 = File.ReadAllText(texts).Split('@');
+                        for (int i = 0; i < strArrays1.Length; i++)
+                        {
+                            string str = strArrays1[i];
+                            if (!string.IsNullOrEmpty(str))
+                            {
+                                string[] strArrays2 = str.Split('#');
+                                nums.Add(int.Parse(strArrays2[0]), strArrays2[1]);
+                            }
+                        }
+                        // Part 0 is a '-' separated header and parts 1 to 3 are the three
+                        // sections. Fewer than four parts throws an index error, which ends in the
+                        // failure report.
+                        string[] parts = 쬎쬬.Split(new string[] { 쭉.쭒쭈 }, StringSplitOptions.None);
+                        Dictionary<int, List<쫴>> nums1 = new Dictionary<int, List<쫴>>();
+                        nums1.Add(0, BuildGroups(parts[1], strArrays, dictionaries, nums));
+                        nums1.Add(1, BuildGroups(parts[2], strArrays, dictionaries, nums));
+                        nums1.Add(2, BuildGroups(parts[3], strArrays, dictionaries, nums));
+                        // The return keeps the failure report below from also being sent after
+                        // success.
+                        this.activity.쫟('1', (object)nums1, 1, (object)parts[0].Split('-'));
+                        return;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            this.activity.쫟('0', (object)null, 1, (object)null);
+        }
+        /// <summary>
+        /// Each '@' entry is "groupId_linkId|a-b|a-b_...". For example, "5_12|3-4" gives one item
+        /// in group 5, using link 12 and labels 3 and 4. Groups that end up with no item are left
+        /// out.
+        /// </summary>
+        private static List<쫴> BuildGroups(string data, string[] groups, Dictionary<ulong, string> links, Dictionary<int, string> labels)
+        {
+            List<쫴> list = new List<쫴>();
+            foreach (string str in data.Split('@').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>())
+            {
+                string[] strArrays = str.Split('_').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>();
+                string str1 = strArrays[0];
+                // An entry whose group id is not in the groups file is dropped whole.
+                쫴 group = FindGroup(groups, str1);
+                if (group != null)
+                {
+                    for (int i = 1; i < strArrays.Length; i++)
+                    {
+                        string[] strArrays1 = (
+                            from a in strArrays[i].Split('|')
+                            where !string.IsNullOrEmpty(a)
+                            select a).ToArray<string>();
+                        ulong num;
+                        // A link id that does not parse leaves num at 0, so the lookup then uses
+                        // key 0.
+                        ulong.TryParse(strArrays1[0], out num);
+                        for (int j = 1; j < strArrays1.Length; j++)
+                        {
+                            string[] strArrays2 = strArrays1[j].Split('-');
+                            쫪 item = CreateItem(group, labels, strArrays2[0], strArrays2[1]);
+                            if (group.쬹 == null)
+                                group.쬹 = new List<쫪>();
+                            links.TryGetValue(num, out item.쬔);
+                            // Items with no link or either label missing are discarded. The list
+                            // is created even when nothing gets added.
+                            if (!string.IsNullOrEmpty(item.쬔) && !string.IsNullOrEmpty(item.ax) && !string.IsNullOrEmpty(item.쫴))
+                            {
+                                item.쫟(strArrays2[0], strArrays2[1], num);
+                                group.쬹.Add(item);
+                                // An optional third field picks the form of 쬰 and 쫣 by its shape:
+                                // it ends in a digit, starts with a digit, or is two or three
+                                // characters long.
+                                if (strArrays2.Length == 3)
+                                {
+                                    if (char.IsDigit(strArrays2[2].Last<char>()))
+                                    {
+                                        int num1 = int.Parse(쫤.쫴(strArrays2[2]));
+                                        쫪.쬎.TryGetValue(num1, out item.쬰);
+                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                    }
+                                    else if (char.IsDigit(strArrays2[2].First<char>()))
+                                    {
+                                        item.쬰 = string.Concat(쫤.쫴(strArrays2[2]), at.쬒쫺());
+                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                    }
+                                    else if (strArrays2[2].Length == 2)
+                                    {
+                                        item.쬰 = at.쬒쬷();
+                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                    }
+                                    else if (strArrays2[2].Length == 3)
+                                    {
+                                        item.쬰 = at.쬒쭏();
+                                        item.쫣 = 쫤.쫪(쫤.쬎(strArrays2[2]));
+                                    }
+                                    if (item.쫣 != null && item.쫣.Contains(at.쫫()))
+                                    {
+                                        // When the marker is present, the first line stays in 쫣
+                                        // and the rest is rejoined into 쬀.
+                                        string[] strArrays3 = item.쫣.Split('\n');
+                                        if (strArrays3.Length > 1)
+                                        {
+                                            item.쫣 = strArrays3[0];
+                                            item.쬀 = string.Join(at.쫫(), strArrays3.Skip<string>(1));
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    if (group.쬹 != null && group.쬹.Any<쫪>())
+                        list.Add(group);
+                }
+            }
+            return list;
+        }
+        /// <summary>
+        /// Returns the first match, or null. A matching entry needs at least three '#' fields, and
+        /// fields 2 and 1 are passed to the constructor in that order.
+        /// </summary>
+        private static 쫴 FindGroup(string[] groups, string id)
+        {
+            쫴 a1 = null;
+            for (int i = 0; i < groups.Length; i++)
+            {
+                string[] strArrays = groups[i].Split('#');
+                if (id == strArrays[0])
+                {
+                    a1 = new 쫴(id, strArrays[2], strArrays[1]);
+                    break;
+                }
+            }
+            return a1;
+        }
+        private static 쫪 CreateItem(쫴 group, Dictionary<int, string> labels, string first, string second)
+        {
+            쫪 item = new 쫪(group, at.쬪(), at.쬪(), at.쬪(), at.쬪(), at.쬒쬗(), at.쬒쫫());
+            // A missing label leaves the field null, which later excludes the item.
+            labels.TryGetValue(int.Parse(first), out item.ax);
+            labels.TryGetValue(int.Parse(second), out item.쫴);
+            return item;
+        }
+    }
+}
