@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using Square.OkHttp3;
+using FenleVan;
 using Android.Content;
 using Android.Runtime;
 using Android.Views;
@@ -66,7 +67,7 @@ namespace Everywhere2 {
         }
     }
     public class PlayerDataSource : Java.Lang.Object, Com.Google.Android.Exoplayer2.Upstream.IHttpDataSource {
-        private OkHttpSource source;
+        private DataSource source;
 
         private MainActivity activity;
 
@@ -81,7 +82,7 @@ namespace Everywhere2 {
         public PlayerDataSource(MainActivity activity, OkHttpClient client) {
             this.client = client;
             this.activity = activity;
-            source = new OkHttpSource(true, (Square.OkHttp3.ICallFactory)this.client, this.activity);
+            source = new DataSource(true, (Square.OkHttp3.ICallFactory)this.client, this.activity);
         }
         /// <summary>
         /// Header and request-property calls are accepted but ignored, so headers come only from
@@ -115,7 +116,7 @@ namespace Everywhere2 {
 
         public System.Collections.Generic.IDictionary<string, System.Collections.Generic.IList<string>> ResponseHeaders {
             get {
-                return source.Headers();
+                return source.getResponseHeaders();
             }
         }
 
@@ -127,7 +128,7 @@ namespace Everywhere2 {
 
         public int ResponseCode {
             get {
-                return source.GetResponseCode();
+                return source.ResponseCode;
             }
         }
     }
@@ -252,7 +253,7 @@ namespace Everywhere2 {
             if (bridgeType == (Type)null) {
                 bridgeType = BuildType();
             }
-            Helpers.Invoke(Helpers.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), (object)null, new object[] { handle, first, second });
+            Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), (object)null, new object[] { handle, first, second });
             return first.ToString() + second.ToString();
         }
 
@@ -260,14 +261,14 @@ namespace Everywhere2 {
             if (bridgeType == (Type)null) {
                 bridgeType = BuildType();
             }
-            return Helpers.Invoke(Helpers.FindMethod(bridgeType, Strings.Instance.DecodeFunction()), (object)null, new object[] { handle, first, second, third });
+            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.DecodeFunction()), (object)null, new object[] { handle, first, second, third });
         }
 
         public void Initialize() {
             bridgeType = BuildType();
             // Create takes no arguments, so it is invoked with a null argument array. The handle
             // it returns is passed as the first argument to every other native call.
-            handle = Helpers.FindMethod(bridgeType, Strings.Instance.CreateFunction()).Invoke((object)null, (object[])null);
+            handle = Helper.FindMethod(bridgeType, Strings.Instance.CreateFunction()).Invoke((object)null, (object[])null);
         }
 
         public void Dispose() {
@@ -278,7 +279,7 @@ namespace Everywhere2 {
                     if (bridgeType == (Type)null) {
                         bridgeType = BuildType();
                     }
-                    Helpers.Invoke(Helpers.FindMethod(bridgeType, Strings.Instance.FreeFunction()), (object)null, new object[] { handle });
+                    Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.FreeFunction()), (object)null, new object[] { handle });
                 }
             }
             catch (Exception) {
@@ -305,7 +306,7 @@ namespace Everywhere2 {
             // saved.
             System.Reflection.Emit.AssemblyBuilder assembly = System.Reflection.Emit.AssemblyBuilder.DefineDynamicAssembly(typeof(MainActivity).Assembly.GetName(), System.Reflection.Emit.AssemblyBuilderAccess.Run);
             System.Reflection.Emit.TypeBuilder builder = assembly.DefineDynamicModule(Strings.Instance.ModuleName()).DefineType(Strings.Instance.TypeName(), System.Reflection.TypeAttributes.Public);
-            Helpers.ForEach(new NativeMethod[4] {
+            Helper.ForEach(new NativeMethod[4] {
                 new (Strings.Instance.ComputeFunction(), NumberType(), new Type[3] { HandleType(), NumberType(), NumberType() }),
                 new (Strings.Instance.DecodeFunction(), PointerType(), new Type[4] { HandleType(), BufferType(), BufferType(), BufferType() }),
                 new (Strings.Instance.FreeFunction(), typeof(void), new Type[1] { HandleType() }),
@@ -327,13 +328,13 @@ namespace Everywhere2 {
             // call. Later calls return the cached value.
             if (string.IsNullOrEmpty(currentServer)) {
                 try {
-                    string path = Helpers.LocalPath(Strings.Instance.ServerIndexFile());
+                    string path = Helper.LocalPath(Strings.Instance.ServerIndexFile());
                     if (System.IO.File.Exists(path)) {
                         // int.Parse throws on a non-numeric file. The catch then leaves index at
                         // 0, so the first server is used.
                         index = (StringExtensions.ToInt(System.IO.File.ReadAllText(path)) + 1) % servers.Count;
                     }
-                    Helpers.Save((object)index, path);
+                    Helper.Save((object)index, path);
                 }
                 catch (Exception) {
                 }

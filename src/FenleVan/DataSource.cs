@@ -5,6 +5,7 @@ using System.Text;
 using Com.Google.Android.Exoplayer2;
 using Android.Net;
 using System.Collections.Generic;
+using Everywhere2;
 using Com.Google.Android.Exoplayer2.Upstream;
 using Android.Media;
 using Java.Util;
@@ -73,7 +74,7 @@ namespace FenleVan
 
 		public DataSource(bool p0, ICallFactory p1) : base(p0)
         {
-			_dash = new OkHttpDataSource(p1, WebInfo.UserAgent);
+			_dash = new OkHttpDataSource(p1, Config.Agent);
         }
 
 		public DataSource(bool p0, ICallFactory p1, HashSource hashSource) : this(p0, p1)
@@ -120,8 +121,8 @@ namespace FenleVan
                 request.Timeout = 20000;
                 request.AutomaticDecompression = DecompressionMethods.GZip;
 
-				request.ServerCertificateValidationCallback = Pinning.Validate;
-				request.UserAgent = WebInfo.UserAgent;
+				request.ServerCertificateValidationCallback = ValidateServerCertificate;
+				request.UserAgent = Config.Agent;
 
                 if (length != -1)
                 {

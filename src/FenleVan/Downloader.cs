@@ -10,6 +10,7 @@ using Square.OkHttp3;
 using System.Security.Cryptography;
 using Xamarin.Essentials;
 using System.Collections.Generic;
+using Everywhere2;
 
 namespace FenleVan
 {
@@ -414,7 +415,7 @@ namespace FenleVan
         /// </summary>
         public int handleDownload(string chunk_url, long offset = 0)
         {
-            var call = ((OkHttpClient)_http).NewCall(new Request.Builder().AddHeader(Strings.Values.userAgent(), WebInfo.UserAgent).Url(chunk_url).Get().Build());
+            var call = ((OkHttpClient)_http).NewCall(new Request.Builder().AddHeader(Strings.Values.userAgent(), Config.Agent).Url(chunk_url).Get().Build());
             Response response = null;
             Stream stream = null;
             Java.IO.OutputStream fos = null;

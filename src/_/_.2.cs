@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Everywhere2;
+using FenleVan;
 
 namespace 쫟
 {
@@ -12,7 +14,7 @@ namespace 쫟
     /// Startup settings step. It fetches and decrypts the settings, applies the identity and
     /// version checks, stores server fields, and reports 1, 0 or -1 to the activity.
     /// </summary>
-    class 쭔 : 쬹
+    class 쭔 : Job
     {
         public class Defaults
         {
@@ -29,12 +31,12 @@ namespace 쫟
             public static string 쬜쫧 = at.쬒쫱();
         }
 
-        private 쭓 activity;
-        public 쭔(쭓 activity)
+        private MainActivity activity;
+        public 쭔(MainActivity activity)
         {
             this.activity = activity;
         }
-        public override void 쫟()
+        public override void Execute()
         {
             // Stays 0, meaning failure, unless the whole second stage succeeds.
             int num = 0;
@@ -50,18 +52,18 @@ namespace 쫟
                     쭒();
 
                     쬽.쫿 = string.Empty;
-                    쫤.쫟(쫤.쭒쫙, 쫤.쭒(쫤.쫟(쫤.쫟(쫤.쭒쭑[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { 쫤.쭒쬲, 쫤.쭒쬭, 쫤.쭒쬱 })));
-                    쫤.쫟(쫤.쭒쫙, 쫤.쭒쬓.ToString());
-                    response = 쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬈()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
-                    response = 쫤.쬀(쫤.쫟(response, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
+                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬈()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     // Indices 1 to 6 are read without a length check, so a short response throws
                     // and reports 0. Fields from index 8 on are optional.
                     string[] strArrays = response.Split(new string[] { 쭉.쭒쬿 }, StringSplitOptions.None);
-                    쫤.쭒쬁 = strArrays[1].Split(new string[] { 쭉.쭒쬐 }, StringSplitOptions.None);
-                    쫤.쭒쭌 = strArrays[2].Split(new string[] { 쭉.쭒쭗 }, StringSplitOptions.None);
-                    쫤.쫟(쫤.쭒쭑[int.Parse(at.쫻())], at.쫽(), strArrays[5]);
-                    쫤.쫟(쫤.쭒쭑[int.Parse(at.쫻())], at.쬮(), strArrays[6]);
-                    쫤.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : at.쬪());
+                    Helper.Pins = strArrays[1].Split(new string[] { 쭉.쭒쬐 }, StringSplitOptions.None);
+                    Helper.쭒쭌 = strArrays[2].Split(new string[] { 쭉.쭒쭗 }, StringSplitOptions.None);
+                    Helper.쫟(Helper.Sources[int.Parse(at.쫻())], at.쫽(), strArrays[5]);
+                    Helper.쫟(Helper.Sources[int.Parse(at.쫻())], at.쬮(), strArrays[6]);
+                    Helper.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : at.쬪());
                     if (strArrays.Length > 9 && !string.IsNullOrEmpty(strArrays[9]))
                         this.activity.쭒쬪.AddRange(strArrays[9].Split('#'));
                     if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
@@ -73,7 +75,7 @@ namespace 쫟
                         this.activity.쭒쭉 = strArrays[11][1] == '1';
                     }
                     if (strArrays.Length > 12)
-                        쫤.쭒쬧 = strArrays[12] != at.쫠();
+                        Helper.쭒쬧 = strArrays[12] != at.쫠();
                     // A non-empty identity field that matches neither accepted value rejects with
                     // -1.
                     if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != at.쬒쬌() && strArrays[3] != this.activity.쭅())
@@ -83,19 +85,19 @@ namespace 쫟
                     }
                     int num1;
                     // A required version above the app's own value also rejects with -1.
-                    if (int.TryParse(strArrays[4], out num1) && num1 > 쭅.쫡)
+                    if (int.TryParse(strArrays[4], out num1) && num1 > AppInfo.Code)
                     {
                         this.activity.쫪(-1);
                         return;
                     }
-                    쫤.쫟(strArrays, this.activity);
+                    Helper.쫟(strArrays, this.activity);
                     // Field 0 supplies the source for the second fetch. The values are reset and
                     // rebuilt before it is decrypted.
-                    response = 쫤.쫟((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Call((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     쭒();
-                    쫤.쫟(쫤.쭒쫙, 쫤.쭒(쫤.쫟(쫤.쫟(쫤.쭒쭑[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { 쫤.쭒쬲, 쫤.쭒쬭, 쫤.쭒쬱 })));
-                    쫤.쫟(쫤.쭒쫙, 쫤.쭒쬓.ToString());
-                    response = 쫤.쬀(쫤.쫟(response, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
+                    response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(response))
                     {
                         // The first two characters set a fixed field width. With width 10 and
@@ -103,24 +105,24 @@ namespace 쫟
                         // on.
                         partLength = int.Parse(response.Substring(0, 2));
                         partIndex = 0;
-                        쫤.쫟<string>(new string[] { at.쬒쬶(), at.쬒쬾(), at.쬒쬅(), at.쬒쬹() }, new Action<string>((string name) =>
+                        Helper.ForEach<string>(new string[] { at.쬒쬶(), at.쬒쬾(), at.쬒쬅(), at.쬒쬹() }, new Action<string>((string name) =>
                         {
-                            Type type = 쫤.쭒쭑[int.Parse(at.쫻())];
+                            Type type = Helper.Sources[int.Parse(at.쫻())];
                             int offset = int.Parse(at.쭑());
                             // partIndex advances once per name, so the order of the name array
                             // fixes which slice each name gets.
-                            쫤.쫟(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
+                            Helper.쫟(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
                         }
                         ));
                         // A failure here is swallowed and does not change the success result.
                         try
                         {
-                            if (!Directory.Exists(쭓.쭒쫼) || !Directory.Exists(쭓.쭒쫴))
+                            if (!Directory.Exists(MainActivity.쭒쫼) || !Directory.Exists(MainActivity.쭒쫴))
                             {
-                                strArrays = 쫤.쬀(쫤.쫟(쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬹()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString(), 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString())).Split(new string[] { at.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
+                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬹()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { at.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
                                 strArrays = strArrays[1].Split(new string[] { at.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
-                                쭓.쭒쬢 = strArrays[0].Replace(at.쬼(), at.쬠());
-                                쭓.쭒쫣 = strArrays[1].Replace(at.쬼(), at.쬠());
+                                MainActivity.쭒쬢 = strArrays[0].Replace(at.쬼(), at.쬠());
+                                MainActivity.쭒쫣 = strArrays[1].Replace(at.쬼(), at.쬠());
                             }
                         }
                         catch (Exception)
@@ -138,15 +140,15 @@ namespace 쫟
             {
                 // On failure, 쬉 is replaced with a fresh instance before reporting.
                 this.activity.쬉?.Dispose();
-                this.activity.쬉 = new 쫧();
-                this.activity.쬉.쫟(0, 0);
+                this.activity.쬉 = new NativeBridge();
+                this.activity.쬉.Compute(0, 0);
             }
             this.activity.쫪(num);
         }
         public static void 쭒()
         {
-            쫤.쭒(쫤.쭒쫙, at.쬵());
-            쫤.쭒(쫤.쭒쬱, at.쬵());
+            Helper.쭒(Helper.Key1, at.쬵());
+            Helper.쭒(Helper.Key4, at.쬵());
         }
     }
 }

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Everywhere2;
+using FenleVan;
 
 namespace 쫟
 {
@@ -12,15 +14,15 @@ namespace 쫟
     /// lookup files, and reports the three grouped sections to the activity. It reports exactly
     /// once, with '1' and the data or with '0' and nulls.
     /// </summary>
-    class 쭎 : 쬹
+    class 쭎 : Job
     {
-        private 쭓 activity;
+        private MainActivity activity;
         public static string 쬎쬬;
-        public 쭎(쭓 activity)
+        public 쭎(MainActivity activity)
         {
             this.activity = activity;
         }
-        public override void 쫟()
+        public override void Execute()
         {
             // When this check returns true, loading is skipped and only the failure report is
             // sent.
@@ -28,23 +30,23 @@ namespace 쫟
             {
                 try
                 {
-                    쬎쬬 = 쫤.쫟((object)null, (Type)null, new object[] { 쫤.쬒(쫤.쭒쭑[int.Parse(at.쫻())], at.쬒쬾()), 쫤.쫟((object)activity, (Type)null, (object[])null), false }).ToString();
+                    쬎쬬 = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     // Decrypts the fetched text. An empty result falls through to the failure
                     // report below.
-                    쬎쬬 = 쫤.쬀(쫤.쫟(쬎쬬, 쫤.쭒쫙.ToString(), 쫤.쭒쬲.ToString(), 쫤.쭒쬭.ToString(), 쫤.쭒쬱.ToString()));
+                    쬎쬬 = Helper.Unwrap(Helper.Decrypt(쬎쬬, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(쬎쬬))
                     {
-                        string text = 쫤.쫟(at.쬒쬬());
-                        string texts = 쫤.쫟(at.쬒쭐());
-                        string texts1 = 쫤.쫟(at.쬒쫳());
+                        string text = Helper.LocalPath(at.쬒쬬());
+                        string texts = Helper.LocalPath(at.쬒쭐());
+                        string texts1 = Helper.LocalPath(at.쬒쫳());
                         // The bundled asset is copied only when the local file is missing, so an
                         // existing local copy is never overwritten.
                         if (!File.Exists(text))
-                            쫤.쫟(activity.Assets.Open(at.쬒쬬()), text);
+                            Helper.쫟(activity.Assets.Open(at.쬒쬬()), text);
                         if (!File.Exists(texts))
-                            쫤.쫟(activity.Assets.Open(at.쬒쭐()), texts);
+                            Helper.쫟(activity.Assets.Open(at.쬒쭐()), texts);
                         if (!File.Exists(texts1))
-                            쫤.쫟(activity.Assets.Open(at.쬒쫳()), texts1);
+                            Helper.쫟(activity.Assets.Open(at.쬒쫳()), texts1);
                         string[] strArrays = File.ReadAllText(text).Split('@');
                         // Link table entries are "id#value" separated by '@'. A duplicate id or a
                         // non-numeric id throws, and the outer catch turns that into a failure
@@ -132,24 +134,24 @@ namespace 쫟
                                 {
                                     if (char.IsDigit(strArrays2[2].Last<char>()))
                                     {
-                                        int num1 = int.Parse(쫤.쫴(strArrays2[2]));
+                                        int num1 = int.Parse(Helper.쫴(strArrays2[2]));
                                         쫪.쬎.TryGetValue(num1, out item.쬰);
-                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
                                     }
                                     else if (char.IsDigit(strArrays2[2].First<char>()))
                                     {
-                                        item.쬰 = string.Concat(쫤.쫴(strArrays2[2]), at.쬒쫺());
-                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                        item.쬰 = string.Concat(Helper.쫴(strArrays2[2]), at.쬒쫺());
+                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 2)
                                     {
                                         item.쬰 = at.쬒쬷();
-                                        item.쫣 = 쫤.쫼(쫤.쬎(strArrays2[2]));
+                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 3)
                                     {
                                         item.쬰 = at.쬒쭏();
-                                        item.쫣 = 쫤.쫪(쫤.쬎(strArrays2[2]));
+                                        item.쫣 = Helper.쫪(Helper.쬎(strArrays2[2]));
                                     }
                                     if (item.쫣 != null && item.쫣.Contains(at.쫫()))
                                     {
