@@ -202,9 +202,9 @@ namespace Square.OkHttp3 {
             foreach (KeyValuePair<string, string> header in request.Headers) {
                 message.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
-            HttpResponseMessage reply = http.Send(message, HttpCompletionOption.ResponseHeadersRead);
+            HttpResponseMessage reply = http.SendAsync(message, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult();
             Response.Builder response = new Response.Builder().Request(request).Protocol(reply.Version.Major >= 2 ? Protocol.Http2 : Protocol.Http11).Code((int)reply.StatusCode).Message(reply.ReasonPhrase)
-                .Body(new ResponseBody(reply.Content.ReadAsStream(), reply.Content.Headers.ContentLength ?? -1));
+                .Body(new ResponseBody(reply.Content.ReadAsStreamAsync().GetAwaiter().GetResult(), reply.Content.Headers.ContentLength ?? -1));
             foreach (KeyValuePair<string, IEnumerable<string>> header in reply.Headers.Concat(reply.Content.Headers)) {
                 response.Header(header.Key, header.Value);
             }

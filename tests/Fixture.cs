@@ -43,7 +43,7 @@ namespace Tests {
             }
             StringTable.cache = new string[index.Values.Max() + 1];
             Array.Fill(StringTable.cache, string.Empty);
-            Set("쫻", "3", "쬒쫻", "2", "쬒쬈", "쬜쬶", "쬒쭋", "settings", "쬒쬶", "쬜쬶", "쬒쬾", "쬜쬾", "쬒쬅", "쬜쬅", "쬒쬹", "쬜쬹",
+            Set("쫻", "3", "쬒쫻", "2", "쬒쬈", "쬜쫧", "쬒쫱", "settings", "쬒쬶", "쬜쬶", "쬒쬾", "쬜쬾", "쬒쬅", "쬜쬅", "쬒쬹", "쬜쬹",
                 "쫽", "쬜쫲", "쬮", "쬜쫝", "쭑", "2", "쬒쬌", "known-id", "쫠", "0", "쬒쬿", "|", "쬒쬐", ",", "쬒쭈", "$", "쬒쭗", ",",
                 "쬒쬬", "groups.txt", "쬒쭐", "labels.txt", "쬒쫳", "links.txt", "쬒쫺", "h", "쬒쬷", "two", "쬒쭏", "three", "쫫", "~",
                 "쭁", "News: ", "쭍", " / ", "쬜", "first", "쬚", "second");

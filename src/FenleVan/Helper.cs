@@ -114,7 +114,7 @@ namespace FenleVan
         /// </summary>
         public static string LocalPath(string name)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), name);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), name);
         }
 
         public static string Decode(string path)
