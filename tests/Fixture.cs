@@ -105,13 +105,17 @@ namespace Tests {
         /// Encrypts a response as the app's servers do, with the keys that a fresh native bridge gives.
         /// </summary>
         public static byte[] Sealed(string payload) {
+            string[] keys = Keys();
+            using Aes aes = Aes.Create();
+            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(keys[0] + keys[1]));
+            byte[] data = aes.EncryptCbc(Encoding.UTF8.GetBytes("OK:" + payload), MD5.HashData(Encoding.UTF8.GetBytes(keys[2] + keys[3])));
+            return Encoding.UTF8.GetBytes(Convert.ToBase64String(data));
+        }
+
+        public static string[] Keys() {
             StringBuilder second = new StringBuilder(64), third = new StringBuilder(64), fourth = new StringBuilder(64);
             using NativeBridge bridge = new NativeBridge();
-            string first = Marshal.PtrToStringAnsi((IntPtr)bridge.Decode(second, third, fourth)) + "v1";
-            using Aes aes = Aes.Create();
-            aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(first + second));
-            byte[] data = aes.EncryptCbc(Encoding.UTF8.GetBytes("OK:" + payload), MD5.HashData(Encoding.UTF8.GetBytes(third.ToString() + fourth)));
-            return Encoding.UTF8.GetBytes(Convert.ToBase64String(data));
+            return new[] { Marshal.PtrToStringAnsi((IntPtr)bridge.Decode(second, third, fourth)) + "v1", second.ToString(), third.ToString(), fourth.ToString() };
         }
 
         /// <summary>

@@ -96,9 +96,8 @@ namespace FenleVan
                     names.Add(int.Parse(nm.Split('A')[1]), file);
                 }
 
-                // OpenOrCreate does not truncate, so an older, longer output file keeps its
-                // trailing bytes past the newly written end.
-                FileStream fileStream = new FileStream(output_path, FileMode.OpenOrCreate, FileAccess.Write);
+                // Create truncates, so an older, longer output file keeps none of its bytes.
+                FileStream fileStream = new FileStream(output_path, FileMode.Create, FileAccess.Write);
 
                 foreach (var pair in names.OrderBy(s => s.Key))
                 {
