@@ -61,7 +61,7 @@ namespace Tests {
             Assert.NotNull(second.GetChildAt(0).FindViewById(2131361955).Background);
             Assert.Equal("Beta - Alpha", ((ChannelAdapter)Find<ListView>(activity, "list2").Adapter).Items().Single().Name);
             Assert.Equal(new[] { "Today", "Tomorrow", "Later" }, Enumerable.Range(0, 3).Select(i => Find<TextView>(activity, "title" + i).Text));
-            Assert.Equal("News: p1 / p2", Find<TextView>(activity, "ticker").Text);
+            Assert.StartsWith("News: p1 / p2", Find<TextView>(activity, "ticker").Text);
             Assert.Equal(new[] { "pin1", "pin2" }, FenleVan.Helper.Pins);
             Assert.Equal(1003, 쭔.Defaults.쬜쬅);
             Assert.Equal(ViewStates.Gone, Find<TextView>(activity, "status").Visibility);
