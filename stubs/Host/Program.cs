@@ -7,6 +7,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Runtime.Loader;
 using System.Text.Json;
 using Android.Views;
 using Android.Widget;
@@ -20,6 +22,8 @@ static class Program {
         int click = Array.IndexOf(args, "--click");
         int size = new[] { typeof(b.at), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }.Sum(type => type.GetMethods().Count(method => method.ReturnType == typeof(string) && method.DeclaringType == type && method.GetParameters().Length == 0));
         StringData.StringTable.cache = option >= 0 ? JsonSerializer.Deserialize<string[]>(File.ReadAllText(args[option + 1])) : Enumerable.Repeat(string.Empty, size).ToArray();
+        // Android loads an app's native libraries from the app's own folder.
+        AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) => NativeLibrary.TryLoad(Path.Combine(AppContext.BaseDirectory, name), out IntPtr handle) ? handle : IntPtr.Zero;
         MainActivity activity = new MainActivity();
         activity.PerformCreate(null);
         Settle();
@@ -27,7 +31,7 @@ static class Program {
         if (click >= 0) {
             ViewGroup root = activity.Window.DecorView;
             AdapterView list = (AdapterView)root.FindViewWithTag("list0");
-            list.PerformItemClick(list.GetChildAt(int.Parse(args[click + 1])), int.Parse(args[click + 1]), 0);
+            list.PerformItemClick(null, int.Parse(args[click + 1]), 0);
             Settle();
             Console.WriteLine();
             Print(root, 0);
