@@ -91,7 +91,7 @@ namespace Tests {
 
         [Fact]
         public void MergeOrdersPartsByTheNumberAfterAAndFailsOnABadName() {
-            string folder = Directory.CreateTempSubdirectory().FullName, output = Path.Combine(Fixture.Folder, "merged");
+            string folder = Directory.CreateDirectory(Path.Combine(Fixture.Folder, "merge")).FullName, output = Path.Combine(Fixture.Folder, "merged");
             foreach (string number in new[] { "10", "2", "1" }) {
                 File.WriteAllText(Path.Combine(folder, "xA" + number + ".bin"), number);
             }

@@ -34,6 +34,7 @@ namespace Tests {
         [ModuleInitializer]
         internal static void Initialize() {
             Environment.SetEnvironmentVariable("HOME", Folder);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Folder, true);
             // Each accessor is found by reading it once from a table that holds every entry's own index.
             StringTable.cache = Enumerable.Range(0, 1000).Select(i => i.ToString()).ToArray();
             foreach (Type type in new[] { typeof(b.at), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }) {
