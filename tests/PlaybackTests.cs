@@ -27,9 +27,14 @@ namespace Tests {
         private static readonly int tlsPort = ServeTls(new byte[2000]);
 
         /// <summary>
-        /// A loopback HTTPS server that answers every request with the same body.
+        /// A loopback HTTPS server that answers every request with the same body. Its certificate is
+        /// a trusted root in the tests' own HOME.
         /// </summary>
         private static int ServeTls(byte[] body) {
+            using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser)) {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
+            }
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() => {
@@ -80,14 +85,14 @@ namespace Tests {
         }
 
         [Fact]
-        public void DirectStreamIsReadOnlyWhenTheServerKeyIsPinned() {
+        public void DirectStreamIsReadOnlyWhenTheServerKeyIsPinnedAndTheNameMatches() {
             MainActivity activity = new MainActivity();
             activity.쭒쬪.Add("hash:" + tlsPort + "/live/direct");
             byte[] buffer = new byte[4096];
-            foreach ((string pins, int expected) in new[] { ("other", 0), (pin, 2000) }) {
+            foreach ((string host, string pins, int expected) in new[] { ("127.0.0.1", "other", 0), ("localhost", pin, 0), ("127.0.0.1", pin, 2000) }) {
                 FenleVan.Helper.Pins = new[] { pins };
                 FenleVan.DataSource source = new FenleVan.DataSource(true, new OkHttpClient(), activity);
-                source.Open(new DataSpec(Android.Net.Uri.Parse("http://127.0.0.1/x.m3u8"), 0, -1));
+                source.Open(new DataSpec(Android.Net.Uri.Parse("http://" + host + "/x.m3u8"), 0, -1));
                 int total = 0, read;
                 while ((read = source.Read(buffer, 0, buffer.Length)) > 0) {
                     total += read;

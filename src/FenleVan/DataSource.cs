@@ -230,11 +230,13 @@ namespace FenleVan
         }
 
 		/// <summary>
-		/// Accepts the server when any certificate in the chain has a public key whose Base64 form
-		/// is in Helper.Pins; normal chain and name errors are ignored.
+		/// Accepts the server when it passes the normal chain and name checks and any certificate in
+		/// the chain has a public key whose Base64 form is in Helper.Pins.
 		/// </summary>
 		private bool ValidateServerCertificate(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors error)
 		{
+			if (error != SslPolicyErrors.None)
+				return false;
 			try
 			{
 				foreach (X509ChainElement element in chain.ChainElements)
