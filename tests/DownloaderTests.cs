@@ -74,11 +74,14 @@ namespace Tests {
         }
 
         [Fact]
-        public void CancelStopsBetweenReadsAndReportsNothing() {
-            Serve("cancel");
+        public void CancelOrStartingAgainStopsTheRunningDownloadBetweenReads() {
+            List<byte[]> parts = Serve("cancel");
             Assert.Empty(Run((progress, units) => Downloader.cancelDownload()));
             Assert.False(Downloader.getDownloaded());
             Assert.Empty(Directory.GetFiles(Downloader.instance.cacheDir));
+            bool again = false;
+            Assert.Equal(new[] { "part 0", "part 1", "part 2", "done True" }, Run((progress, units) => again = again || Downloader.tryStart()));
+            Assert.Equal(parts.SelectMany(part => part), File.ReadAllBytes(Downloader.DownloadedPath));
         }
 
         [Theory]

@@ -296,11 +296,12 @@ namespace FenleVan
         }
 
         /// <summary>
-        /// Replaces the shared instance and rebinds the static callbacks to the new one. The new
-        /// thread is not started here; tryStart does that.
+        /// Cancels and replaces the shared instance and rebinds the static callbacks to the new one.
+        /// The new thread is not started here; tryStart does that.
         /// </summary>
         public static void downloadVideo(Video v)
         {
+            instance?.cancel();
             instance?.Dispose();
 
             instance = new Downloader(null);
