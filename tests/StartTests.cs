@@ -49,7 +49,7 @@ namespace Tests {
             Fixture.Routes["1002"] = Fixture.Sealed("Today-Tomorrow-Later$1_1|1-2|2-3@9_1|1-2$2_2|3-1$1_3|2-1");
             MainActivity activity = Start(Settings());
             GridView grid = Find<GridView>(activity, "list0");
-            Assert.True(Fixture.Wait(() => grid.ChildCount == 2 && grid.GetChildAt(1).FindViewById<ImageView>(2131361813).Image != null));
+            Assert.True(Fixture.Wait(() => grid.ChildCount == 2 && Enumerable.Range(0, 2).All(i => grid.GetChildAt(i).FindViewById<ImageView>(2131361813).Image != null)));
             Assert.Equal(new[] { "Alpha - Beta", "Beta - Gamma" }, Enumerable.Range(0, 2).Select(i => grid.GetChildAt(i).FindViewById<TextView>(2131361862).Text));
             Assert.Equal(new byte[] { 1, 2, 3 }, grid.GetChildAt(0).FindViewById<ImageView>(2131361813).Image);
             Assert.Equal(Fixture.Base + "one.png", grid.GetChildAt(0).FindViewById<ImageView>(2131361813).Source);
