@@ -24,13 +24,14 @@ namespace Tests {
             new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx), null);
         private static readonly string pin = Convert.ToBase64String(certificate.PublicKey.EncodedKeyValue.RawData);
         private static int tlsRequests;
-        private static readonly int tlsPort = ServeTls(new byte[2000]);
+        private static readonly int tlsPort = ServeTls(new byte[2000], 2000);
+        private static readonly int cutPort = ServeTls(new byte[1000], 2000);
 
         /// <summary>
-        /// A loopback HTTPS server that answers every request with the same body. Its certificate is
-        /// a trusted root in the tests' own HOME.
+        /// A loopback HTTPS server that answers every request with the same body and the given length,
+        /// then closes. Its certificate is a trusted root in the tests' own HOME.
         /// </summary>
-        private static int ServeTls(byte[] body) {
+        private static int ServeTls(byte[] body, int length) {
             using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser)) {
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(X509CertificateLoader.LoadCertificate(certificate.RawData));
@@ -47,7 +48,7 @@ namespace Tests {
                         while (reader.ReadLine() is string line && line.Length > 0) {
                         }
                         Interlocked.Increment(ref tlsRequests);
-                        ssl.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n"));
+                        ssl.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + length + "\r\nConnection: close\r\n\r\n"));
                         ssl.Write(body);
                     }
                     catch (Exception) {
@@ -88,18 +89,34 @@ namespace Tests {
         public void DirectStreamIsReadOnlyWhenTheServerKeyIsPinnedAndTheNameMatches() {
             MainActivity activity = new MainActivity();
             activity.쭒쬪.Add("hash:" + tlsPort + "/live/direct");
-            byte[] buffer = new byte[4096];
-            foreach ((string host, string pins, int expected) in new[] { ("127.0.0.1", "other", 0), ("localhost", pin, 0), ("127.0.0.1", pin, 2000) }) {
+            foreach ((string host, string pins) in new[] { ("127.0.0.1", "other"), ("localhost", pin) }) {
                 FenleVan.Helper.Pins = new[] { pins };
-                FenleVan.DataSource source = new FenleVan.DataSource(true, new OkHttpClient(), activity);
-                source.Open(new DataSpec(Android.Net.Uri.Parse("http://" + host + "/x.m3u8"), 0, -1));
-                int total = 0, read;
-                while ((read = source.Read(buffer, 0, buffer.Length)) > 0) {
-                    total += read;
-                }
-                source.Close();
-                Assert.Equal(expected, total);
+                Assert.ThrowsAny<Exception>(() => new FenleVan.DataSource(true, new OkHttpClient(), activity).Open(new DataSpec(Android.Net.Uri.Parse("http://" + host + "/x.m3u8"), 0, -1)));
             }
+            FenleVan.Helper.Pins = new[] { pin };
+            Assert.Equal(2000, ReadAll(activity, "http://127.0.0.1/x.m3u8"));
+        }
+
+        [Fact]
+        public void AConnectionThatDropsMidStreamFailsTheReadDirectlyAndThroughOkHttp() {
+            MainActivity activity = new MainActivity();
+            activity.쭒쬪.Add("hash:" + cutPort + "/live/direct");
+            FenleVan.Helper.Pins = new[] { pin };
+            foreach (string uri in new[] { "http://127.0.0.1/x.m3u8", "https://127.0.0.1:" + cutPort + "/live/okhttp" }) {
+                Assert.ThrowsAny<Exception>(() => ReadAll(activity, uri));
+            }
+        }
+
+        private static int ReadAll(MainActivity activity, string uri) {
+            FenleVan.DataSource source = new FenleVan.DataSource(true, new OkHttpClient(), activity);
+            source.Open(new DataSpec(Android.Net.Uri.Parse(uri), 0, -1));
+            byte[] buffer = new byte[4096];
+            int total = 0, read;
+            while ((read = source.Read(buffer, 0, buffer.Length)) > 0) {
+                total += read;
+            }
+            source.Close();
+            return total;
         }
 
         [Fact]

@@ -150,9 +150,7 @@ namespace FenleVan
 			}
 			catch (Exception e)
 			{
-				// On failure this returns 0, or the length already set, instead of throwing, so
-				// the player sees an empty source rather than an error.
-				return _bytesToRead;
+				throw;
 			}
 		}
 
@@ -175,7 +173,7 @@ namespace FenleVan
                 if (_isLegacy)
                 {
                     try { return _dash.Read(buffer, offset, length); }
-                    catch(Exception e) { return 0; }
+                    catch(Exception e) { throw; }
                 }
 
                 if (length == 0)
@@ -208,9 +206,7 @@ namespace FenleVan
                 }
                 catch(Java.IO.IOException e)
                 {
-                    // Read errors return 0 bytes instead of ending the stream, so the player may
-                    // retry the read.
-                    return 0;
+                    throw;
                 }
                 if (numbRead <= 0)
                 {
@@ -225,7 +221,7 @@ namespace FenleVan
             }
             catch (Exception e)
             {
-                return 0;
+                throw;
             }
         }
 
