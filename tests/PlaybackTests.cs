@@ -24,6 +24,7 @@ namespace Tests {
             new CertificateRequest("CN=127.0.0.1", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx), null);
         private static readonly string pin = Convert.ToBase64String(certificate.PublicKey.EncodedKeyValue.RawData);
         private static int tlsRequests;
+        private static string range;
         private static readonly int tlsPort = ServeTls(new byte[2000], 2000);
         private static readonly int cutPort = ServeTls(new byte[1000], 2000);
 
@@ -45,7 +46,9 @@ namespace Tests {
                         using SslStream ssl = new SslStream(client.GetStream());
                         ssl.AuthenticateAsServer(certificate);
                         StreamReader reader = new StreamReader(ssl);
+                        range = "";
                         while (reader.ReadLine() is string line && line.Length > 0) {
+                            range = line.StartsWith("Range: ") ? line.Substring(7) : range;
                         }
                         Interlocked.Increment(ref tlsRequests);
                         ssl.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + length + "\r\nConnection: close\r\n\r\n"));
@@ -95,6 +98,19 @@ namespace Tests {
             }
             FenleVan.Helper.Pins = new[] { pin };
             Assert.Equal(2000, ReadAll(activity, "http://127.0.0.1/x.m3u8"));
+        }
+
+        [Fact]
+        public void DirectStreamAsksForTheBytesFromItsPositionToItsEnd() {
+            MainActivity activity = new MainActivity();
+            activity.쭒쬪.Add("hash:" + tlsPort + "/live/direct");
+            FenleVan.Helper.Pins = new[] { pin };
+            foreach ((long length, string expected) in new[] { (-1L, "bytes=100-"), (50L, "bytes=100-149") }) {
+                FenleVan.DataSource source = new FenleVan.DataSource(true, new OkHttpClient(), activity);
+                source.Open(new DataSpec(Android.Net.Uri.Parse("http://127.0.0.1/x.m3u8"), 100, length));
+                source.Close();
+                Assert.Equal(expected, range);
+            }
         }
 
         [Fact]

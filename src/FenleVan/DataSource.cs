@@ -127,11 +127,15 @@ namespace FenleVan
                 if (length != -1)
                 {
                     // Whole-file requests with position 0 and length MaxValue send no Range
-                    // header. position is cast to int, so offsets beyond 2 GB overflow.
+                    // header. The range ends at its last byte.
                     if (position != 0 || length != long.MaxValue)
                     {
-                        request.AddRange((int)position, length);
+                        request.AddRange(position, position + length - 1);
                     }
+                }
+                else if (position != 0)
+                {
+                    request.AddRange(position);
                 }
 
 				var response = (HttpWebResponse)request.GetResponse();
