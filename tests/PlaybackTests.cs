@@ -162,7 +162,7 @@ namespace Tests {
             string text = FenleVan.Helper.쭒(bridge.Decode(first, second, third));
             Assert.All(new[] { text, first.ToString(), second.ToString(), third.ToString() }, part => Assert.Matches("^[0-9a-f]{16}$", part));
             Assert.Equal(4, new[] { text, first.ToString(), second.ToString(), third.ToString() }.Distinct().Count());
-            Assert.Equal("12", bridge.Compute(1, 2));
+            Assert.Equal("41", bridge.Compute(1, 2));
             Assert.NotEqual(text, FenleVan.Helper.쭒(bridge.Decode(first, second, third)));
             Fixture.Set("DecodeFunction", "missing");
             try {

@@ -253,8 +253,7 @@ namespace Everywhere2 {
             if (bridgeType == (Type)null) {
                 bridgeType = BuildType();
             }
-            Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), (object)null, new object[] { handle, first, second });
-            return first.ToString() + second.ToString();
+            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), (object)null, new object[] { handle, first, second }).ToString();
         }
 
         public object Decode(object first, object second, object third) {
