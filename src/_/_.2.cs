@@ -68,8 +68,7 @@ namespace 쫟
                         this.activity.쭒쬪.AddRange(strArrays[9].Split('#'));
                     if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
                         this.activity.쭒쫢.AddRange(strArrays[10].Split('#'));
-                    // Only two flag characters are read, yet the guard requires more than two.
-                    if (strArrays.Length > 11 && strArrays[11].Length > 2)
+                    if (strArrays.Length > 11 && strArrays[11].Length > 1)
                     {
                         this.activity.쭒쫧 = strArrays[11][0] == '1';
                         this.activity.쭒쭉 = strArrays[11][1] == '1';
