@@ -97,7 +97,7 @@ namespace FenleVan
                 }
 
                 // Create truncates, so an older, longer output file keeps none of its bytes.
-                FileStream fileStream = new FileStream(output_path, FileMode.Create, FileAccess.Write);
+                using FileStream fileStream = new FileStream(output_path, FileMode.Create, FileAccess.Write);
 
                 foreach (var pair in names.OrderBy(s => s.Key))
                 {
@@ -105,7 +105,7 @@ namespace FenleVan
                     int n = 0;
                     byte[] buffer = new byte[BUFFER_SIZE];
 
-                    FileStream destinationStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+                    using FileStream destinationStream = new FileStream(file, FileMode.Open, FileAccess.Read);
 
                     while ((n = destinationStream.Read(buffer, 0, BUFFER_SIZE)) > 0)
                     {
