@@ -311,7 +311,6 @@ namespace FenleVan
 			if (_isLegacy)
 			{
 				_dash.AddTransferListener(transferListener);
-				return;
 			}
 			AddTransferListener(transferListener);
 		}
