@@ -37,7 +37,7 @@ namespace Tests {
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Folder, true);
             // Each accessor is found by reading it once from a table that holds every entry's own index.
             StringTable.cache = Enumerable.Range(0, 1000).Select(i => i.ToString()).ToArray();
-            foreach (Type type in new[] { typeof(b.at), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }) {
+            foreach (Type type in new[] { typeof(Texts), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }) {
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance).Where(m => m.ReturnType == typeof(string))) {
                     index[method.Name] = int.Parse((string)method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type), null));
                 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using Everywhere2;
 using Xunit;
-using 쫟;
 
 namespace Tests {
     public class SmallCallsTests {

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Everywhere2;
 using Xunit;
-using 쫟;
 
 namespace Tests {
     public class StartTests {

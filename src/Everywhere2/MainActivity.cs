@@ -12,7 +12,6 @@ using Com.Google.Android.Exoplayer2.Source;
 using Com.Google.Android.Exoplayer2.UI;
 using FenleVan;
 using Square.OkHttp3;
-using 쫟;
 
 namespace Everywhere2 {
     /// <summary>

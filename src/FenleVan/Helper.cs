@@ -21,7 +21,7 @@ namespace FenleVan
         /// <summary>
         /// The types whose static members the app reads and sets by name, picked by index.
         /// </summary>
-        public static Type[] Sources = { typeof(Config), typeof(AppInfo), typeof(NativeBridge), typeof(global::쫟.쭔.Defaults) };
+        public static Type[] Sources = { typeof(Config), typeof(AppInfo), typeof(NativeBridge), typeof(쭔.Defaults) };
         /// <summary>
         /// The four key parts. Key2 to Key4 are the buffers that the native decode fills; Key1 collects
         /// the text that it returns.
@@ -168,7 +168,7 @@ namespace FenleVan
         public static void 쫟(string[] fields, MainActivity activity)
         {
             if (fields.Length > 7 && !string.IsNullOrEmpty(fields[7]))
-                global::쫟.AppText.UpdateParts(fields[7].Split('#').ToList());
+                AppText.UpdateParts(fields[7].Split('#').ToList());
         }
 
         /// <summary>

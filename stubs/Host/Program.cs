@@ -20,7 +20,7 @@ static class Program {
     static int Main(string[] args) {
         int option = Array.IndexOf(args, "--strings");
         int click = Array.IndexOf(args, "--click");
-        int size = new[] { typeof(b.at), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }.Sum(type => type.GetMethods().Count(method => method.ReturnType == typeof(string) && method.DeclaringType == type && method.GetParameters().Length == 0));
+        int size = new[] { typeof(Texts), typeof(Everywhere2.Strings), typeof(FenleVan.Strings) }.Sum(type => type.GetMethods().Count(method => method.ReturnType == typeof(string) && method.DeclaringType == type && method.GetParameters().Length == 0));
         StringData.StringTable.cache = option >= 0 ? JsonSerializer.Deserialize<string[]>(File.ReadAllText(args[option + 1])) : Enumerable.Repeat(string.Empty, size).ToArray();
         // Android loads an app's native libraries from the app's own folder.
         AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) => NativeLibrary.TryLoad(Path.Combine(AppContext.BaseDirectory, name), out IntPtr handle) ? handle : IntPtr.Zero;

@@ -1,14 +1,12 @@
 #pragma warning disable 0219, 0169, 0105
-using at = b.at;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Everywhere2;
 using FenleVan;
 
-namespace 쫟
+namespace Everywhere2
 {
     /// <summary>
     /// Startup settings step. It fetches and decrypts the settings, applies the identity and
@@ -18,17 +16,17 @@ namespace 쫟
     {
         public class Defaults
         {
-            public static string 쬜쬶 = at.쬒쭋();
-            public static string 쬜쫲 = at.쬒쫵();
-            public static string 쬜쬾 = at.쬵() + 쬜쫲 + at.쬒쬺();
-            public static string 쬜쫝 = at.쬵();
+            public static string 쬜쬶 = Texts.쬒쭋();
+            public static string 쬜쫲 = Texts.쬒쫵();
+            public static string 쬜쬾 = Texts.쬵() + 쬜쫲 + Texts.쬒쬺();
+            public static string 쬜쫝 = Texts.쬵();
             public static int 쬜쬅 = 7;
-            public static string 쬜쬦 = at.쬒쫱();
+            public static string 쬜쬦 = Texts.쬒쫱();
 
-            public static string 쬜쬹 = at.쬒쫥();
-            public static string 쬜쫢 = at.쬵();
+            public static string 쬜쬹 = Texts.쬒쫥();
+            public static string 쬜쫢 = Texts.쬵();
             public static int 쬜쬪 = 7;
-            public static string 쬜쫧 = at.쬒쫱();
+            public static string 쬜쫧 = Texts.쬒쫱();
         }
 
         private MainActivity activity;
@@ -52,18 +50,18 @@ namespace 쫟
                     쭒();
 
                     쬽.쫿 = string.Empty;
-                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
-                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬈()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬈()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     // Indices 1 to 6 are read without a length check, so a short response throws
                     // and reports 0. Fields from index 8 on are optional.
                     string[] strArrays = response.Split(new string[] { 쭉.쭒쬿 }, StringSplitOptions.None);
                     Helper.Pins = strArrays[1].Split(new string[] { 쭉.쭒쬐 }, StringSplitOptions.None);
                     Helper.쭒쭌 = strArrays[2].Split(new string[] { 쭉.쭒쭗 }, StringSplitOptions.None);
-                    Helper.쫟(Helper.Sources[int.Parse(at.쫻())], at.쫽(), strArrays[5]);
-                    Helper.쫟(Helper.Sources[int.Parse(at.쫻())], at.쬮(), strArrays[6]);
-                    Helper.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : at.쬪());
+                    Helper.쫟(Helper.Sources[int.Parse(Texts.쫻())], Texts.쫽(), strArrays[5]);
+                    Helper.쫟(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬮(), strArrays[6]);
+                    Helper.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : Texts.쬪());
                     if (strArrays.Length > 9 && !string.IsNullOrEmpty(strArrays[9]))
                         this.activity.쭒쬪.AddRange(strArrays[9].Split('#'));
                     if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
@@ -74,10 +72,10 @@ namespace 쫟
                         this.activity.쭒쭉 = strArrays[11][1] == '1';
                     }
                     if (strArrays.Length > 12)
-                        Helper.쭒쬧 = strArrays[12] != at.쫠();
+                        Helper.쭒쬧 = strArrays[12] != Texts.쫠();
                     // A non-empty identity field that matches neither accepted value rejects with
                     // -1.
-                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != at.쬒쬌() && strArrays[3] != this.activity.쭅())
+                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.쬒쬌() && strArrays[3] != this.activity.쭅())
                     {
                         this.activity.쫪(-1);
                         return;
@@ -94,7 +92,7 @@ namespace 쫟
                     // rebuilt before it is decrypted.
                     response = Helper.Call((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     쭒();
-                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(at.쬒쫻())], at.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(response))
@@ -104,10 +102,10 @@ namespace 쫟
                         // on.
                         partLength = int.Parse(response.Substring(0, 2));
                         partIndex = 0;
-                        Helper.ForEach<string>(new string[] { at.쬒쬶(), at.쬒쬾(), at.쬒쬅(), at.쬒쬹() }, new Action<string>((string name) =>
+                        Helper.ForEach<string>(new string[] { Texts.쬒쬶(), Texts.쬒쬾(), Texts.쬒쬅(), Texts.쬒쬹() }, new Action<string>((string name) =>
                         {
-                            Type type = Helper.Sources[int.Parse(at.쫻())];
-                            int offset = int.Parse(at.쭑());
+                            Type type = Helper.Sources[int.Parse(Texts.쫻())];
+                            int offset = int.Parse(Texts.쭑());
                             // partIndex advances once per name, so the order of the name array
                             // fixes which slice each name gets.
                             Helper.쫟(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
@@ -118,10 +116,10 @@ namespace 쫟
                         {
                             if (!Directory.Exists(MainActivity.쭒쫼) || !Directory.Exists(MainActivity.쭒쫴))
                             {
-                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬹()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { at.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
-                                strArrays = strArrays[1].Split(new string[] { at.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
-                                MainActivity.쭒쬢 = strArrays[0].Replace(at.쬼(), at.쬠());
-                                MainActivity.쭒쫣 = strArrays[1].Replace(at.쬼(), at.쬠());
+                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬹()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
+                                strArrays = strArrays[1].Split(new string[] { Texts.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
+                                MainActivity.쭒쬢 = strArrays[0].Replace(Texts.쬼(), Texts.쬠());
+                                MainActivity.쭒쫣 = strArrays[1].Replace(Texts.쬼(), Texts.쬠());
                             }
                         }
                         catch (Exception)
@@ -146,8 +144,8 @@ namespace 쫟
         }
         public static void 쭒()
         {
-            Helper.쭒(Helper.Key1, at.쬵());
-            Helper.쭒(Helper.Key4, at.쬵());
+            Helper.쭒(Helper.Key1, Texts.쬵());
+            Helper.쭒(Helper.Key4, Texts.쬵());
         }
     }
 }

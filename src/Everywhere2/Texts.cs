@@ -1,8 +1,8 @@
 using StringData;
 
-namespace b
+namespace Everywhere2
 {
-    static class at
+    static class Texts
     {
         public static string 쭁() { return StringTable.cache[0]; }
         public static string 쭍() { return StringTable.cache[1]; }

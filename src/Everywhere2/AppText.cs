@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace 쫟
+namespace Everywhere2
 {
     public static class AppText
     {
@@ -35,29 +35,29 @@ namespace 쫟
         {
             // Whitespace-only parts are stored by UpdateParts but dropped here, so they never
             // produce an empty item between separators.
-            return b.at.쭁() + string.Join(b.at.쭍(), Parts.Where(part => !string.IsNullOrEmpty(part.Trim())));
+            return Texts.쭁() + string.Join(Texts.쭍(), Parts.Where(part => !string.IsNullOrEmpty(part.Trim())));
         }
 
         public static int Count = 6;
-        public static string Text1 = b.at.쫨();
-        public static string Text2 = b.at.쬿();
-        public static string Text3 = b.at.쬐();
-        public static string Text4 = b.at.쭗();
-        public static string Text5 = b.at.쬑();
-        public static string Text6 = b.at.쫹();
-        public static string Text7 = b.at.쬞();
-        public static string Text8 = b.at.쭈();
-        public static string Text9 = b.at.쬘();
-        public static string Text10 = b.at.쬣();
-        public static string Text11 = b.at.쫸();
+        public static string Text1 = Texts.쫨();
+        public static string Text2 = Texts.쬿();
+        public static string Text3 = Texts.쬐();
+        public static string Text4 = Texts.쭗();
+        public static string Text5 = Texts.쬑();
+        public static string Text6 = Texts.쫹();
+        public static string Text7 = Texts.쬞();
+        public static string Text8 = Texts.쭈();
+        public static string Text9 = Texts.쬘();
+        public static string Text10 = Texts.쬣();
+        public static string Text11 = Texts.쫸();
 
         private static List<string> Parts = new List<string>
         {
-            b.at.쬜(),
-            b.at.쬚(),
-            b.at.쬖(),
-            b.at.쫦(),
-            b.at.쬊()
+            Texts.쬜(),
+            Texts.쬚(),
+            Texts.쬖(),
+            Texts.쫦(),
+            Texts.쬊()
         };
     }
 }

@@ -1,7 +1,6 @@
-using at = b.at;
 using System.Collections.Generic;
 
-namespace 쫟
+namespace Everywhere2
 {
     /// <summary>
     /// A group from the groups file ("id#name#image") with the items that the schedule puts in it.
@@ -63,9 +62,9 @@ namespace 쫟
     /// </summary>
     static class 쭉
     {
-        public static string 쭒쬿 = at.쬒쬿();
-        public static string 쭒쬐 = at.쬒쬐();
-        public static string 쭒쭈 = at.쬒쭈();
-        public static string 쭒쭗 = at.쬒쭗();
+        public static string 쭒쬿 = Texts.쬒쬿();
+        public static string 쭒쬐 = Texts.쬒쬐();
+        public static string 쭒쭈 = Texts.쬒쭈();
+        public static string 쭒쭗 = Texts.쬒쭗();
     }
 }

@@ -1,13 +1,11 @@
 #pragma warning disable 0219, 0169, 0105
-using at = b.at;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Everywhere2;
 using FenleVan;
 
-namespace 쫟
+namespace Everywhere2
 {
     /// <summary>
     /// Runs the channel load: it reads and decrypts a remote list, joins it with three bundled
@@ -30,23 +28,23 @@ namespace 쫟
             {
                 try
                 {
-                    쬎쬬 = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(at.쫻())], at.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    쬎쬬 = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     // Decrypts the fetched text. An empty result falls through to the failure
                     // report below.
                     쬎쬬 = Helper.Unwrap(Helper.Decrypt(쬎쬬, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(쬎쬬))
                     {
-                        string text = Helper.LocalPath(at.쬒쬬());
-                        string texts = Helper.LocalPath(at.쬒쭐());
-                        string texts1 = Helper.LocalPath(at.쬒쫳());
+                        string text = Helper.LocalPath(Texts.쬒쬬());
+                        string texts = Helper.LocalPath(Texts.쬒쭐());
+                        string texts1 = Helper.LocalPath(Texts.쬒쫳());
                         // The bundled asset is copied only when the local file is missing, so an
                         // existing local copy is never overwritten.
                         if (!File.Exists(text))
-                            Helper.쫟(activity.Assets.Open(at.쬒쬬()), text);
+                            Helper.쫟(activity.Assets.Open(Texts.쬒쬬()), text);
                         if (!File.Exists(texts))
-                            Helper.쫟(activity.Assets.Open(at.쬒쭐()), texts);
+                            Helper.쫟(activity.Assets.Open(Texts.쬒쭐()), texts);
                         if (!File.Exists(texts1))
-                            Helper.쫟(activity.Assets.Open(at.쬒쫳()), texts1);
+                            Helper.쫟(activity.Assets.Open(Texts.쬒쫳()), texts1);
                         string[] strArrays = File.ReadAllText(text).Split('@');
                         // Link table entries are "id#value" separated by '@'. A duplicate id or a
                         // non-numeric id throws, and the outer catch turns that into a failure
@@ -140,20 +138,20 @@ namespace 쫟
                                     }
                                     else if (char.IsDigit(strArrays2[2].First<char>()))
                                     {
-                                        item.쬰 = string.Concat(Helper.쫴(strArrays2[2]), at.쬒쫺());
+                                        item.쬰 = string.Concat(Helper.쫴(strArrays2[2]), Texts.쬒쫺());
                                         item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 2)
                                     {
-                                        item.쬰 = at.쬒쬷();
+                                        item.쬰 = Texts.쬒쬷();
                                         item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 3)
                                     {
-                                        item.쬰 = at.쬒쭏();
+                                        item.쬰 = Texts.쬒쭏();
                                         item.쫣 = Helper.쫪(Helper.쬎(strArrays2[2]));
                                     }
-                                    if (item.쫣 != null && item.쫣.Contains(at.쫫()))
+                                    if (item.쫣 != null && item.쫣.Contains(Texts.쫫()))
                                     {
                                         // When the marker is present, the first line stays in 쫣
                                         // and the rest is rejoined into 쬀.
@@ -161,7 +159,7 @@ namespace 쫟
                                         if (strArrays3.Length > 1)
                                         {
                                             item.쫣 = strArrays3[0];
-                                            item.쬀 = string.Join(at.쫫(), strArrays3.Skip<string>(1));
+                                            item.쬀 = string.Join(Texts.쫫(), strArrays3.Skip<string>(1));
                                         }
                                     }
                                 }
@@ -194,7 +192,7 @@ namespace 쫟
         }
         private static 쫪 CreateItem(쫴 group, Dictionary<int, string> labels, string first, string second)
         {
-            쫪 item = new 쫪(group, at.쬪(), at.쬪(), at.쬪(), at.쬪(), at.쬒쬗(), at.쬒쫫());
+            쫪 item = new 쫪(group, Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬒쬗(), Texts.쬒쫫());
             // A missing label leaves the field null, which later excludes the item.
             labels.TryGetValue(int.Parse(first), out item.ax);
             labels.TryGetValue(int.Parse(second), out item.쫴);
