@@ -17,7 +17,7 @@ namespace Tests {
         private static List<byte[]> Serve(string watch, params int[] missing) {
             string[] keys = Fixture.Keys();
             foreach ((StringBuilder key, string value) in new[] { Helper.Key1, Helper.Key2, Helper.Key3, Helper.Key4 }.Zip(keys)) {
-                Helper.쭒(key, value);
+                Helper.Reset(key, value);
             }
             Fixture.Routes[Helper.Lookup(Helper.Sources[3], "쬜쬅").ToString()] = Fixture.Sealed("list.csv\nx,y,http://{host}/list");
             string list = string.Join("\n", videos.SelectMany(video => Enumerable.Range(0, 3).Select(i => Fixture.Base + "v/" + video + "/" + i + video)));

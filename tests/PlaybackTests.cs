@@ -91,7 +91,7 @@ namespace Tests {
         [Fact]
         public void DirectStreamIsReadOnlyWhenTheServerKeyIsPinnedAndTheNameMatches() {
             MainActivity activity = new MainActivity();
-            activity.쭒쬪.Add("hash:" + tlsPort + "/live/direct");
+            activity.Hashes.Add("hash:" + tlsPort + "/live/direct");
             foreach ((string host, string pins) in new[] { ("127.0.0.1", "other"), ("localhost", pin) }) {
                 FenleVan.Helper.Pins = new[] { pins };
                 Assert.ThrowsAny<Exception>(() => new FenleVan.DataSource(true, new OkHttpClient(), activity).Open(new DataSpec(Android.Net.Uri.Parse("http://" + host + "/x.m3u8"), 0, -1)));
@@ -103,7 +103,7 @@ namespace Tests {
         [Fact]
         public void DirectStreamAsksForTheBytesFromItsPositionToItsEnd() {
             MainActivity activity = new MainActivity();
-            activity.쭒쬪.Add("hash:" + tlsPort + "/live/direct");
+            activity.Hashes.Add("hash:" + tlsPort + "/live/direct");
             FenleVan.Helper.Pins = new[] { pin };
             foreach ((long length, string expected) in new[] { (-1L, "bytes=100-"), (50L, "bytes=100-149") }) {
                 FenleVan.DataSource source = new FenleVan.DataSource(true, new OkHttpClient(), activity);
@@ -116,7 +116,7 @@ namespace Tests {
         [Fact]
         public void AConnectionThatDropsMidStreamFailsTheReadDirectlyAndThroughOkHttp() {
             MainActivity activity = new MainActivity();
-            activity.쭒쬪.Add("hash:" + cutPort + "/live/direct");
+            activity.Hashes.Add("hash:" + cutPort + "/live/direct");
             FenleVan.Helper.Pins = new[] { pin };
             foreach (string uri in new[] { "http://127.0.0.1/x.m3u8", "https://127.0.0.1:" + cutPort + "/live/okhttp" }) {
                 Assert.ThrowsAny<Exception>(() => ReadAll(activity, uri));
@@ -159,11 +159,11 @@ namespace Tests {
         public void BridgeCallsTheNativeFunctionsThatTheTableNames() {
             StringBuilder first = new StringBuilder(64), second = new StringBuilder(64), third = new StringBuilder(64);
             using NativeBridge bridge = new NativeBridge();
-            string text = FenleVan.Helper.쭒(bridge.Decode(first, second, third));
+            string text = FenleVan.Helper.NativeText(bridge.Decode(first, second, third));
             Assert.All(new[] { text, first.ToString(), second.ToString(), third.ToString() }, part => Assert.Matches("^[0-9a-f]{16}$", part));
             Assert.Equal(4, new[] { text, first.ToString(), second.ToString(), third.ToString() }.Distinct().Count());
             Assert.Equal("41", bridge.Compute(1, 2));
-            Assert.NotEqual(text, FenleVan.Helper.쭒(bridge.Decode(first, second, third)));
+            Assert.NotEqual(text, FenleVan.Helper.NativeText(bridge.Decode(first, second, third)));
             Fixture.Set("DecodeFunction", "missing");
             try {
                 Assert.ThrowsAny<Exception>(() => new NativeBridge().Decode(first, second, third));

@@ -62,7 +62,7 @@ namespace Tests {
             Assert.Equal(new[] { "Today", "Tomorrow", "Later" }, Enumerable.Range(0, 3).Select(i => Find<TextView>(activity, "title" + i).Text));
             Assert.StartsWith("News: p1 / p2", Find<TextView>(activity, "ticker").Text);
             Assert.Equal(new[] { "pin1", "pin2" }, FenleVan.Helper.Pins);
-            Assert.Equal(1003, 쭔.Defaults.쬜쬅);
+            Assert.Equal(1003, SettingsStep.Defaults.쬜쬅);
             Assert.Equal(ViewStates.Gone, Find<TextView>(activity, "status").Visibility);
         }
 
@@ -89,15 +89,15 @@ namespace Tests {
 
         [Fact]
         public void BuildGroupsDropsUnknownGroupsAndIncompleteItemsAndReadsTheThirdField() {
-            MethodInfo build = typeof(쭎).GetMethod("BuildGroups", BindingFlags.NonPublic | BindingFlags.Static);
-            쫪.쬎[42] = "forty-two";
+            MethodInfo build = typeof(ScheduleLoad).GetMethod("BuildGroups", BindingFlags.NonPublic | BindingFlags.Static);
+            Item.쬎[42] = "forty-two";
             string data = "1_5|1-2|1-3|1-2-fr42|1-2-12de|1-2-fr|1-2-eng|1-2-1ab~\ncd~\nef@7_5|1-2@1_6|1-2";
-            List<쫴> groups = (List<쫴>)build.Invoke(null, new object[] { data, new[] { "1#News#img" }, new Dictionary<ulong, string> { [5] = "link5" }, new Dictionary<int, string> { [1] = "A", [2] = "B" } });
-            쫴 group = Assert.Single(groups);
+            List<Group> groups = (List<Group>)build.Invoke(null, new object[] { data, new[] { "1#News#img" }, new Dictionary<ulong, string> { [5] = "link5" }, new Dictionary<int, string> { [1] = "A", [2] = "B" } });
+            Group group = Assert.Single(groups);
             Assert.Equal(("1", "News", "img"), (group.Id, group.Name, group.Image));
-            Assert.All(group.쬹, item => Assert.Equal(("A", "B", "link5", "1-2-5"), (item.ax, item.쫴, item.쬔, item.Id)));
+            Assert.All(group.Items, item => Assert.Equal(("A", "B", "link5", "1-2-5"), (item.FirstLabel, item.SecondLabel, item.Link, item.Id)));
             Assert.Equal(new[] { ("", "", ""), ("forty-two", "FR", ""), ("12h", "DE", ""), ("two", "FR", ""), ("three", "Eng", ""), ("1h", "AB~", "CD~~EF") },
-                group.쬹.Select(item => (item.쬰, item.쫣, item.쬀)));
+                group.Items.Select(item => (item.쬰, item.쫣, item.쬀)));
         }
     }
 }

@@ -19,15 +19,15 @@ namespace Everywhere2 {
     /// sections, and plays a clicked item.
     /// </summary>
     public class MainActivity : Activity, HashSource {
-        public static string 쭒쫼 = Helper.Decode(FenleVan.Strings.Values.listDir());
-        public static string 쭒쫴 = Helper.Decode(FenleVan.Strings.Values.outputPrefix());
+        public static string ListDir = Helper.LocalPath(FenleVan.Strings.Values.listDir());
+        public static string OutputDir = Helper.LocalPath(FenleVan.Strings.Values.outputPrefix());
         public static string 쭒쬢;
         public static string 쭒쫣;
-        public List<string> 쭒쬪 = new List<string>();
+        public List<string> Hashes = new List<string>();
         public List<string> 쭒쫢 = new List<string>();
         public bool 쭒쫧;
         public bool 쭒쭉;
-        public NativeBridge 쬉;
+        public NativeBridge Bridge;
         public Square.Picasso.Picasso Picasso;
         public StyledPlayerView PlayerView;
         private OkHttpClient client;
@@ -46,14 +46,14 @@ namespace Everywhere2 {
             client = new OkHttpClient.Builder().AddInterceptor(new HeaderInterceptor(Config.Value2)).Build();
             Picasso = new Square.Picasso.Picasso.Builder(this).Build();
             try {
-                쬉 = new NativeBridge();
+                Bridge = new NativeBridge();
             }
             catch (Exception) {
                 // Without the native library nothing can be decrypted, so the settings step fails.
-                쫪(0);
+                OnSettings(0);
                 return;
             }
-            Worker.Launch(new 쭔(this));
+            Worker.Launch(new SettingsStep(this));
         }
 
         private View Find(string tag) {
@@ -63,11 +63,11 @@ namespace Everywhere2 {
         /// <summary>
         /// True when loading is to be skipped: the activity is already going away.
         /// </summary>
-        public bool 쬶() {
+        public bool SkipLoading() {
             return IsFinishing;
         }
 
-        public string 쭅() {
+        public string Identity() {
             return PackageName;
         }
 
@@ -76,16 +76,16 @@ namespace Everywhere2 {
         }
 
         public byte[] getHash(int index) {
-            return Encoding.UTF8.GetBytes(쭒쬪[index]);
+            return Encoding.UTF8.GetBytes(Hashes[index]);
         }
 
         /// <summary>
         /// The settings step's report: 1 starts the schedule load, -1 and 0 show their message.
         /// </summary>
-        public void 쫪(int result) {
+        public void OnSettings(int result) {
             if (result == 1) {
                 RunOnUiThread(() => ((TextView)Find("ticker")).Text = AppText.BuildText());
-                Worker.Launch(new 쭎(this));
+                Worker.Launch(new ScheduleLoad(this));
             } else {
                 ShowMessage(result == -1 ? Strings.Instance.RejectedMessage() : Strings.Instance.SettingsFailedMessage(), result);
             }
@@ -95,17 +95,17 @@ namespace Everywhere2 {
         /// The schedule's report: '1' with the three sections and the header parts that title them,
         /// or '0'.
         /// </summary>
-        public void 쫟(char result, object sections, int page, object header) {
+        public void OnSchedule(char result, object sections, int page, object header) {
             if (result != '1') {
                 ShowMessage(Strings.Instance.ScheduleFailedMessage(), result);
                 return;
             }
             RunOnUiThread(() => {
                 string[] titles = (string[])header;
-                Dictionary<int, List<쫴>> groups = (Dictionary<int, List<쫴>>)sections;
+                Dictionary<int, List<Group>> groups = (Dictionary<int, List<Group>>)sections;
                 for (int i = 0; i < 3; i++) {
                     ((TextView)Find("title" + i)).Text = i < titles.Length ? titles[i] : string.Empty;
-                    List<Channel> channels = groups[i].SelectMany(group => group.쬹.Select(item => new Channel(item.Id, item.ax + " - " + item.쫴, group.Image, item.쬔))).ToList();
+                    List<Channel> channels = groups[i].SelectMany(group => group.Items.Select(item => new Channel(item.Id, item.FirstLabel + " - " + item.SecondLabel, group.Image, item.Link))).ToList();
                     AdapterView list = (AdapterView)Find("list" + i);
                     list.Adapter = i == 0 ? new GridChannelAdapter(this, channels) : new ChannelAdapter(this, channels);
                     list.ItemClick += (sender, e) => Play(channels[e.Position]);

@@ -12,11 +12,11 @@ namespace Everywhere2
     /// lookup files, and reports the three grouped sections to the activity. It reports exactly
     /// once, with '1' and the data or with '0' and nulls.
     /// </summary>
-    class 쭎 : Job
+    class ScheduleLoad : Job
     {
         private MainActivity activity;
-        public static string 쬎쬬;
-        public 쭎(MainActivity activity)
+        public static string Schedule;
+        public ScheduleLoad(MainActivity activity)
         {
             this.activity = activity;
         }
@@ -24,15 +24,15 @@ namespace Everywhere2
         {
             // When this check returns true, loading is skipped and only the failure report is
             // sent.
-            if (!activity.쬶())
+            if (!activity.SkipLoading())
             {
                 try
                 {
-                    쬎쬬 = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    Schedule = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     // Decrypts the fetched text. An empty result falls through to the failure
                     // report below.
-                    쬎쬬 = Helper.Unwrap(Helper.Decrypt(쬎쬬, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
-                    if (!string.IsNullOrEmpty(쬎쬬))
+                    Schedule = Helper.Unwrap(Helper.Decrypt(Schedule, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
+                    if (!string.IsNullOrEmpty(Schedule))
                     {
                         string text = Helper.LocalPath(Texts.쬒쬬());
                         string texts = Helper.LocalPath(Texts.쬒쭐());
@@ -40,11 +40,11 @@ namespace Everywhere2
                         // The bundled asset is copied only when the local file is missing, so an
                         // existing local copy is never overwritten.
                         if (!File.Exists(text))
-                            Helper.쫟(activity.Assets.Open(Texts.쬒쬬()), text);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쬬()), text);
                         if (!File.Exists(texts))
-                            Helper.쫟(activity.Assets.Open(Texts.쬒쭐()), texts);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쭐()), texts);
                         if (!File.Exists(texts1))
-                            Helper.쫟(activity.Assets.Open(Texts.쬒쫳()), texts1);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쫳()), texts1);
                         string[] strArrays = File.ReadAllText(text).Split('@');
                         // Link table entries are "id#value" separated by '@'. A duplicate id or a
                         // non-numeric id throws, and the outer catch turns that into a failure
@@ -69,14 +69,14 @@ namespace Everywhere2
                         // Part 0 is a '-' separated header and parts 1 to 3 are the three
                         // sections. Fewer than four parts throws an index error, which ends in the
                         // failure report.
-                        string[] parts = 쬎쬬.Split(new string[] { 쭉.쭒쭈 }, StringSplitOptions.None);
-                        Dictionary<int, List<쫴>> nums1 = new Dictionary<int, List<쫴>>();
+                        string[] parts = Schedule.Split(new string[] { Separators.Section }, StringSplitOptions.None);
+                        Dictionary<int, List<Group>> nums1 = new Dictionary<int, List<Group>>();
                         nums1.Add(0, BuildGroups(parts[1], strArrays, dictionaries, nums));
                         nums1.Add(1, BuildGroups(parts[2], strArrays, dictionaries, nums));
                         nums1.Add(2, BuildGroups(parts[3], strArrays, dictionaries, nums));
                         // The return keeps the failure report below from also being sent after
                         // success.
-                        this.activity.쫟('1', (object)nums1, 1, (object)parts[0].Split('-'));
+                        this.activity.OnSchedule('1', (object)nums1, 1, (object)parts[0].Split('-'));
                         return;
                     }
                 }
@@ -84,22 +84,22 @@ namespace Everywhere2
                 {
                 }
             }
-            this.activity.쫟('0', (object)null, 1, (object)null);
+            this.activity.OnSchedule('0', (object)null, 1, (object)null);
         }
         /// <summary>
         /// Each '@' entry is "groupId_linkId|a-b|a-b_...". For example, "5_12|3-4" gives one item
         /// in group 5, using link 12 and labels 3 and 4. Groups that end up with no item are left
         /// out.
         /// </summary>
-        private static List<쫴> BuildGroups(string data, string[] groups, Dictionary<ulong, string> links, Dictionary<int, string> labels)
+        private static List<Group> BuildGroups(string data, string[] groups, Dictionary<ulong, string> links, Dictionary<int, string> labels)
         {
-            List<쫴> list = new List<쫴>();
+            List<Group> list = new List<Group>();
             foreach (string str in data.Split('@').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>())
             {
                 string[] strArrays = str.Split('_').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>();
                 string str1 = strArrays[0];
                 // An entry whose group id is not in the groups file is dropped whole.
-                쫴 group = FindGroup(groups, str1);
+                Group group = FindGroup(groups, str1);
                 if (group != null)
                 {
                     for (int i = 1; i < strArrays.Length; i++)
@@ -115,16 +115,16 @@ namespace Everywhere2
                         for (int j = 1; j < strArrays1.Length; j++)
                         {
                             string[] strArrays2 = strArrays1[j].Split('-');
-                            쫪 item = CreateItem(group, labels, strArrays2[0], strArrays2[1]);
-                            if (group.쬹 == null)
-                                group.쬹 = new List<쫪>();
-                            links.TryGetValue(num, out item.쬔);
+                            Item item = CreateItem(group, labels, strArrays2[0], strArrays2[1]);
+                            if (group.Items == null)
+                                group.Items = new List<Item>();
+                            links.TryGetValue(num, out item.Link);
                             // Items with no link or either label missing are discarded. The list
                             // is created even when nothing gets added.
-                            if (!string.IsNullOrEmpty(item.쬔) && !string.IsNullOrEmpty(item.ax) && !string.IsNullOrEmpty(item.쫴))
+                            if (!string.IsNullOrEmpty(item.Link) && !string.IsNullOrEmpty(item.FirstLabel) && !string.IsNullOrEmpty(item.SecondLabel))
                             {
-                                item.쫟(strArrays2[0], strArrays2[1], num);
-                                group.쬹.Add(item);
+                                item.SetId(strArrays2[0], strArrays2[1], num);
+                                group.Items.Add(item);
                                 // An optional third field picks the form of 쬰 and 쫣 by its shape:
                                 // it ends in a digit, starts with a digit, or is two or three
                                 // characters long.
@@ -132,24 +132,24 @@ namespace Everywhere2
                                 {
                                     if (char.IsDigit(strArrays2[2].Last<char>()))
                                     {
-                                        int num1 = int.Parse(Helper.쫴(strArrays2[2]));
-                                        쫪.쬎.TryGetValue(num1, out item.쬰);
-                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
+                                        int num1 = int.Parse(Helper.Digits(strArrays2[2]));
+                                        Item.쬎.TryGetValue(num1, out item.쬰);
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
                                     }
                                     else if (char.IsDigit(strArrays2[2].First<char>()))
                                     {
-                                        item.쬰 = string.Concat(Helper.쫴(strArrays2[2]), Texts.쬒쫺());
-                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
+                                        item.쬰 = string.Concat(Helper.Digits(strArrays2[2]), Texts.쬒쫺());
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 2)
                                     {
                                         item.쬰 = Texts.쬒쬷();
-                                        item.쫣 = Helper.쫼(Helper.쬎(strArrays2[2]));
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 3)
                                     {
                                         item.쬰 = Texts.쬒쭏();
-                                        item.쫣 = Helper.쫪(Helper.쬎(strArrays2[2]));
+                                        item.쫣 = Helper.TitleCase(Helper.NonDigits(strArrays2[2]));
                                     }
                                     if (item.쫣 != null && item.쫣.Contains(Texts.쫫()))
                                     {
@@ -166,7 +166,7 @@ namespace Everywhere2
                             }
                         }
                     }
-                    if (group.쬹 != null && group.쬹.Any<쫪>())
+                    if (group.Items != null && group.Items.Any<Item>())
                         list.Add(group);
                 }
             }
@@ -176,26 +176,26 @@ namespace Everywhere2
         /// Returns the first match, or null. A matching entry needs at least three '#' fields, and
         /// fields 2 and 1 are passed to the constructor in that order.
         /// </summary>
-        private static 쫴 FindGroup(string[] groups, string id)
+        private static Group FindGroup(string[] groups, string id)
         {
-            쫴 a1 = null;
+            Group a1 = null;
             for (int i = 0; i < groups.Length; i++)
             {
                 string[] strArrays = groups[i].Split('#');
                 if (id == strArrays[0])
                 {
-                    a1 = new 쫴(id, strArrays[2], strArrays[1]);
+                    a1 = new Group(id, strArrays[2], strArrays[1]);
                     break;
                 }
             }
             return a1;
         }
-        private static 쫪 CreateItem(쫴 group, Dictionary<int, string> labels, string first, string second)
+        private static Item CreateItem(Group group, Dictionary<int, string> labels, string first, string second)
         {
-            쫪 item = new 쫪(group, Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬒쬗(), Texts.쬒쫫());
+            Item item = new Item(group, Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬪(), Texts.쬒쬗(), Texts.쬒쫫());
             // A missing label leaves the field null, which later excludes the item.
-            labels.TryGetValue(int.Parse(first), out item.ax);
-            labels.TryGetValue(int.Parse(second), out item.쫴);
+            labels.TryGetValue(int.Parse(first), out item.FirstLabel);
+            labels.TryGetValue(int.Parse(second), out item.SecondLabel);
             return item;
         }
     }

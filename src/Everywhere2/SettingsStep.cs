@@ -12,7 +12,7 @@ namespace Everywhere2
     /// Startup settings step. It fetches and decrypts the settings, applies the identity and
     /// version checks, stores server fields, and reports 1, 0 or -1 to the activity.
     /// </summary>
-    class 쭔 : Job
+    class SettingsStep : Job
     {
         public class Defaults
         {
@@ -30,7 +30,7 @@ namespace Everywhere2
         }
 
         private MainActivity activity;
-        public 쭔(MainActivity activity)
+        public SettingsStep(MainActivity activity)
         {
             this.activity = activity;
         }
@@ -38,7 +38,7 @@ namespace Everywhere2
         {
             // Stays 0, meaning failure, unless the whole second stage succeeds.
             int num = 0;
-            if (!activity.쬶())
+            if (!activity.SkipLoading())
             {
                 try
                 {
@@ -47,23 +47,23 @@ namespace Everywhere2
                     int partIndex = 0;
 
                     // Clears the two values before they are rebuilt for the first decryption.
-                    쭒();
+                    ResetKeys();
 
                     쬽.쫿 = string.Empty;
-                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
-                    Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
                     response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬈()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     // Indices 1 to 6 are read without a length check, so a short response throws
                     // and reports 0. Fields from index 8 on are optional.
-                    string[] strArrays = response.Split(new string[] { 쭉.쭒쬿 }, StringSplitOptions.None);
-                    Helper.Pins = strArrays[1].Split(new string[] { 쭉.쭒쬐 }, StringSplitOptions.None);
-                    Helper.쭒쭌 = strArrays[2].Split(new string[] { 쭉.쭒쭗 }, StringSplitOptions.None);
-                    Helper.쫟(Helper.Sources[int.Parse(Texts.쫻())], Texts.쫽(), strArrays[5]);
-                    Helper.쫟(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬮(), strArrays[6]);
+                    string[] strArrays = response.Split(new string[] { Separators.Field }, StringSplitOptions.None);
+                    Helper.Pins = strArrays[1].Split(new string[] { Separators.Value }, StringSplitOptions.None);
+                    Helper.쭒쭌 = strArrays[2].Split(new string[] { Separators.Entry }, StringSplitOptions.None);
+                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쫽(), strArrays[5]);
+                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬮(), strArrays[6]);
                     Helper.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : Texts.쬪());
                     if (strArrays.Length > 9 && !string.IsNullOrEmpty(strArrays[9]))
-                        this.activity.쭒쬪.AddRange(strArrays[9].Split('#'));
+                        this.activity.Hashes.AddRange(strArrays[9].Split('#'));
                     if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
                         this.activity.쭒쫢.AddRange(strArrays[10].Split('#'));
                     if (strArrays.Length > 11 && strArrays[11].Length > 1)
@@ -75,25 +75,25 @@ namespace Everywhere2
                         Helper.쭒쬧 = strArrays[12] != Texts.쫠();
                     // A non-empty identity field that matches neither accepted value rejects with
                     // -1.
-                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.쬒쬌() && strArrays[3] != this.activity.쭅())
+                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.쬒쬌() && strArrays[3] != this.activity.Identity())
                     {
-                        this.activity.쫪(-1);
+                        this.activity.OnSettings(-1);
                         return;
                     }
                     int num1;
                     // A required version above the app's own value also rejects with -1.
                     if (int.TryParse(strArrays[4], out num1) && num1 > AppInfo.Code)
                     {
-                        this.activity.쫪(-1);
+                        this.activity.OnSettings(-1);
                         return;
                     }
-                    Helper.쫟(strArrays, this.activity);
+                    Helper.ApplyFields(strArrays, this.activity);
                     // Field 0 supplies the source for the second fetch. The values are reset and
                     // rebuilt before it is decrypted.
                     response = Helper.Call((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
-                    쭒();
-                    Helper.쫟(Helper.Key1, Helper.쭒(Helper.Invoke(Helper.쫟(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.쬉, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
-                    Helper.쫟(Helper.Key1, Helper.쭒쬓.ToString());
+                    ResetKeys();
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(response))
                     {
@@ -108,13 +108,13 @@ namespace Everywhere2
                             int offset = int.Parse(Texts.쭑());
                             // partIndex advances once per name, so the order of the name array
                             // fixes which slice each name gets.
-                            Helper.쫟(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
+                            Helper.SetField(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
                         }
                         ));
                         // A failure here is swallowed and does not change the success result.
                         try
                         {
-                            if (!Directory.Exists(MainActivity.쭒쫼) || !Directory.Exists(MainActivity.쭒쫴))
+                            if (!Directory.Exists(MainActivity.ListDir) || !Directory.Exists(MainActivity.OutputDir))
                             {
                                 strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬹()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
                                 strArrays = strArrays[1].Split(new string[] { Texts.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
@@ -135,17 +135,17 @@ namespace Everywhere2
             }
             if (num == 0)
             {
-                // On failure, 쬉 is replaced with a fresh instance before reporting.
-                this.activity.쬉?.Dispose();
-                this.activity.쬉 = new NativeBridge();
-                this.activity.쬉.Compute(0, 0);
+                // On failure, the bridge is replaced with a fresh instance before reporting.
+                this.activity.Bridge?.Dispose();
+                this.activity.Bridge = new NativeBridge();
+                this.activity.Bridge.Compute(0, 0);
             }
-            this.activity.쫪(num);
+            this.activity.OnSettings(num);
         }
-        public static void 쭒()
+        public static void ResetKeys()
         {
-            Helper.쭒(Helper.Key1, Texts.쬵());
-            Helper.쭒(Helper.Key4, Texts.쬵());
+            Helper.Reset(Helper.Key1, Texts.쬵());
+            Helper.Reset(Helper.Key4, Texts.쬵());
         }
     }
 }

@@ -70,7 +70,7 @@ namespace FenleVan
         {
             // When no path is given, each part is first written to a single temp file and then
             // moved into the cache.
-            _output_path = outputPath == null ? Helper.Decode(Strings.Values.tempFile()) : outputPath;
+            _output_path = outputPath == null ? Helper.LocalPath(Strings.Values.tempFile()) : outputPath;
         }
 
         #region merger
@@ -232,7 +232,7 @@ namespace FenleVan
                         .Split(new string[] { Strings.Values.fieldSeparator() }, StringSplitOptions.RemoveEmptyEntries)[2]
                         .Replace(Strings.Values.urlPlaceholder(), Strings.Values.urlValue());
 
-                    string settingsDir = Helper.Decode(Strings.Values.listDir());
+                    string settingsDir = Helper.LocalPath(Strings.Values.listDir());
                     string csvFile = settingsDir + Strings.Values.pathSeparator() + listName;
 
                     // The downloaded list is cached under its name. A name that is not present
@@ -332,8 +332,8 @@ namespace FenleVan
         void startDownload(Video v)
         {
             video = v;
-            cacheDir = Helper.Decode(Strings.Values.cachePrefix() + v.watch + Strings.Values.separator());
-            outputFile = Helper.Decode(Strings.Values.outputPrefix()) + Strings.Values.separator() + v.watch +
+            cacheDir = Helper.LocalPath(Strings.Values.cachePrefix() + v.watch + Strings.Values.separator());
+            outputFile = Helper.LocalPath(Strings.Values.outputPrefix()) + Strings.Values.separator() + v.watch +
                 Strings.Values.videoExtension();
             if (!Directory.Exists(cacheDir))
             {

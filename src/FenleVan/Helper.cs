@@ -21,7 +21,7 @@ namespace FenleVan
         /// <summary>
         /// The types whose static members the app reads and sets by name, picked by index.
         /// </summary>
-        public static Type[] Sources = { typeof(Config), typeof(AppInfo), typeof(NativeBridge), typeof(쭔.Defaults) };
+        public static Type[] Sources = { typeof(Config), typeof(AppInfo), typeof(NativeBridge), typeof(SettingsStep.Defaults) };
         /// <summary>
         /// The four key parts. Key2 to Key4 are the buffers that the native decode fills; Key1 collects
         /// the text that it returns.
@@ -30,7 +30,7 @@ namespace FenleVan
         public static StringBuilder Key2 = new StringBuilder(64);
         public static StringBuilder Key3 = new StringBuilder(64);
         public static StringBuilder Key4 = new StringBuilder(64);
-        public static object 쭒쬓 = Config.Value1;
+        public static object KeySuffix = Config.Value1;
         public static string[] Pins = new string[0];
         public static string[] 쭒쭌;
         public static string 쭒쭆;
@@ -58,7 +58,7 @@ namespace FenleVan
         /// <summary>
         /// Sets a static field by name, converting the text to the field's type.
         /// </summary>
-        public static void 쫟(Type type, string name, string value)
+        public static void SetField(Type type, string name, string value)
         {
             FieldInfo field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
             field.SetValue(null, Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture));
@@ -67,7 +67,7 @@ namespace FenleVan
         /// <summary>
         /// The type's own public instance methods that take as many parameters as the text says.
         /// </summary>
-        public static IEnumerable<MethodInfo> 쫟(Type type, string count)
+        public static IEnumerable<MethodInfo> MethodsTaking(Type type, string count)
         {
             return type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).Where(method => method.GetParameters().Length == int.Parse(count));
         }
@@ -117,11 +117,6 @@ namespace FenleVan
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), name);
         }
 
-        public static string Decode(string path)
-        {
-            return LocalPath(path);
-        }
-
         public static string DecodeBytes(byte[] data)
         {
             return Encoding.UTF8.GetString(data);
@@ -143,12 +138,12 @@ namespace FenleVan
             return builder.Build();
         }
 
-        public static void 쭒(StringBuilder builder, string value)
+        public static void Reset(StringBuilder builder, string value)
         {
             builder.Clear().Append(value);
         }
 
-        public static void 쫟(StringBuilder builder, string value)
+        public static void Append(StringBuilder builder, string value)
         {
             builder.Append(value);
         }
@@ -156,7 +151,7 @@ namespace FenleVan
         /// <summary>
         /// The text behind a native char*.
         /// </summary>
-        public static string 쭒(object pointer)
+        public static string NativeText(object pointer)
         {
             return Marshal.PtrToStringAnsi((IntPtr)pointer);
         }
@@ -165,7 +160,7 @@ namespace FenleVan
         /// Applies the settings fields that only the app's text uses: field 7, split on '#', updates
         /// AppText's parts.
         /// </summary>
-        public static void 쫟(string[] fields, MainActivity activity)
+        public static void ApplyFields(string[] fields, MainActivity activity)
         {
             if (fields.Length > 7 && !string.IsNullOrEmpty(fields[7]))
                 AppText.UpdateParts(fields[7].Split('#').ToList());
@@ -174,7 +169,7 @@ namespace FenleVan
         /// <summary>
         /// Copies a bundled asset to a local file.
         /// </summary>
-        public static void 쫟(Stream asset, string path)
+        public static void CopyAsset(Stream asset, string path)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             using (asset)
@@ -185,7 +180,7 @@ namespace FenleVan
         /// <summary>
         /// The digits of an item's third field.
         /// </summary>
-        public static string 쫴(string text)
+        public static string Digits(string text)
         {
             return new string(text.Where(char.IsDigit).ToArray());
         }
@@ -193,7 +188,7 @@ namespace FenleVan
         /// <summary>
         /// Everything but the digits of an item's third field.
         /// </summary>
-        public static string 쬎(string text)
+        public static string NonDigits(string text)
         {
             return new string(text.Where(c => !char.IsDigit(c)).ToArray());
         }
@@ -201,7 +196,7 @@ namespace FenleVan
         /// <summary>
         /// A code shown in capitals.
         /// </summary>
-        public static string 쫼(string code)
+        public static string Upper(string code)
         {
             return code.ToUpperInvariant();
         }
@@ -209,7 +204,7 @@ namespace FenleVan
         /// <summary>
         /// A word shown with a capital first letter.
         /// </summary>
-        public static string 쫪(string word)
+        public static string TitleCase(string word)
         {
             return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(word.ToLowerInvariant());
         }
