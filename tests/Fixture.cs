@@ -44,10 +44,12 @@ namespace Tests {
             }
             StringTable.cache = new string[index.Values.Max() + 1];
             Array.Fill(StringTable.cache, string.Empty);
-            Set("쫻", "3", "쬒쫻", "2", "쬒쬈", "쬜쫧", "쬒쫱", "settings", "쬒쬶", "쬜쬶", "쬒쬾", "쬜쬾", "쬒쬅", "쬜쬅", "쬒쬹", "쬜쬹",
-                "쫽", "쬜쫲", "쬮", "쬜쫝", "쭑", "2", "쬒쬌", "known-id", "쫠", "0", "쬒쬿", "|", "쬒쬐", ",", "쬒쭈", "$", "쬒쭗", ",",
-                "쬒쬬", "groups.txt", "쬒쭐", "labels.txt", "쬒쫳", "links.txt", "쬒쫺", "h", "쬒쬷", "two", "쬒쭏", "three", "쫫", "~",
-                "쭁", "News: ", "쭍", " / ", "쬜", "first", "쬚", "second");
+            Set("쫻", "3", "BridgeIndex", "2", "SettingsSource", "쬜쫧", "쬒쫱", "settings", "쬒쬶", "쬜쬶", "ScheduleSource", "쬜쬾", "쬒쬅", "쬜쬅",
+                "FolderSource", "쬜쬹", "쫽", "쬜쫲", "쬮", "쬜쫝", "PartOffset", "2", "AcceptedIdentity", "known-id", "쫠", "0",
+                "FieldSeparator", "|", "ValueSeparator", ",", "SectionSeparator", "$", "EntrySeparator", ",",
+                "GroupsFile", "groups.txt", "LabelsFile", "labels.txt", "LinksFile", "links.txt", "NumberSuffix", "h",
+                "TwoLetterText", "two", "ThreeLetterText", "three", "Marker", "~", "TextPrefix", "News: ", "TextSeparator", " / ",
+                "Part1", "first", "Part2", "second");
             Set("Agent", "TestAgent", "HeaderName", "X-App", "ErrorBody", "failed", "ItemStyle", "#202020", "Prefix", "OK:", "RunKey", "0",
                 "Separator", "/", "Value1", "v1", "Value2", "header-value", "ServerIndexFile", "server.idx", "ModuleName", "BridgeModule",
                 "TypeName", "BridgeType", "NativeLibrary", Path.Combine(AppContext.BaseDirectory, "libbridge.so"), "CreateFunction", "bridge_create",

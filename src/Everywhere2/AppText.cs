@@ -35,29 +35,29 @@ namespace Everywhere2
         {
             // Whitespace-only parts are stored by UpdateParts but dropped here, so they never
             // produce an empty item between separators.
-            return Texts.쭁() + string.Join(Texts.쭍(), Parts.Where(part => !string.IsNullOrEmpty(part.Trim())));
+            return Texts.TextPrefix() + string.Join(Texts.TextSeparator(), Parts.Where(part => !string.IsNullOrEmpty(part.Trim())));
         }
 
         public static int Count = 6;
-        public static string Text1 = Texts.쫨();
-        public static string Text2 = Texts.쬿();
-        public static string Text3 = Texts.쬐();
-        public static string Text4 = Texts.쭗();
-        public static string Text5 = Texts.쬑();
-        public static string Text6 = Texts.쫹();
-        public static string Text7 = Texts.쬞();
-        public static string Text8 = Texts.쭈();
-        public static string Text9 = Texts.쬘();
-        public static string Text10 = Texts.쬣();
-        public static string Text11 = Texts.쫸();
+        public static string Text1 = Texts.Text1();
+        public static string Text2 = Texts.Text2();
+        public static string Text3 = Texts.Text3();
+        public static string Text4 = Texts.Text4();
+        public static string Text5 = Texts.Text5();
+        public static string Text6 = Texts.Text6();
+        public static string Text7 = Texts.Text7();
+        public static string Text8 = Texts.Text8();
+        public static string Text9 = Texts.Text9();
+        public static string Text10 = Texts.Text10();
+        public static string Text11 = Texts.Text11();
 
         private static List<string> Parts = new List<string>
         {
-            Texts.쬜(),
-            Texts.쬚(),
-            Texts.쬖(),
-            Texts.쫦(),
-            Texts.쬊()
+            Texts.Part1(),
+            Texts.Part2(),
+            Texts.Part3(),
+            Texts.Part4(),
+            Texts.Part5()
         };
     }
 }

@@ -28,23 +28,23 @@ namespace Everywhere2
             {
                 try
                 {
-                    Schedule = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬾()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    Schedule = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.ScheduleSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     // Decrypts the fetched text. An empty result falls through to the failure
                     // report below.
                     Schedule = Helper.Unwrap(Helper.Decrypt(Schedule, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(Schedule))
                     {
-                        string text = Helper.LocalPath(Texts.쬒쬬());
-                        string texts = Helper.LocalPath(Texts.쬒쭐());
-                        string texts1 = Helper.LocalPath(Texts.쬒쫳());
+                        string text = Helper.LocalPath(Texts.GroupsFile());
+                        string texts = Helper.LocalPath(Texts.LabelsFile());
+                        string texts1 = Helper.LocalPath(Texts.LinksFile());
                         // The bundled asset is copied only when the local file is missing, so an
                         // existing local copy is never overwritten.
                         if (!File.Exists(text))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쬬()), text);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.GroupsFile()), text);
                         if (!File.Exists(texts))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쭐()), texts);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.LabelsFile()), texts);
                         if (!File.Exists(texts1))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.쬒쫳()), texts1);
+                            Helper.CopyAsset(activity.Assets.Open(Texts.LinksFile()), texts1);
                         string[] strArrays = File.ReadAllText(text).Split('@');
                         // Link table entries are "id#value" separated by '@'. A duplicate id or a
                         // non-numeric id throws, and the outer catch turns that into a failure
@@ -138,20 +138,20 @@ namespace Everywhere2
                                     }
                                     else if (char.IsDigit(strArrays2[2].First<char>()))
                                     {
-                                        item.쬰 = string.Concat(Helper.Digits(strArrays2[2]), Texts.쬒쫺());
+                                        item.쬰 = string.Concat(Helper.Digits(strArrays2[2]), Texts.NumberSuffix());
                                         item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 2)
                                     {
-                                        item.쬰 = Texts.쬒쬷();
+                                        item.쬰 = Texts.TwoLetterText();
                                         item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
                                     }
                                     else if (strArrays2[2].Length == 3)
                                     {
-                                        item.쬰 = Texts.쬒쭏();
+                                        item.쬰 = Texts.ThreeLetterText();
                                         item.쫣 = Helper.TitleCase(Helper.NonDigits(strArrays2[2]));
                                     }
-                                    if (item.쫣 != null && item.쫣.Contains(Texts.쫫()))
+                                    if (item.쫣 != null && item.쫣.Contains(Texts.Marker()))
                                     {
                                         // When the marker is present, the first line stays in 쫣
                                         // and the rest is rejoined into 쬀.
@@ -159,7 +159,7 @@ namespace Everywhere2
                                         if (strArrays3.Length > 1)
                                         {
                                             item.쫣 = strArrays3[0];
-                                            item.쬀 = string.Join(Texts.쫫(), strArrays3.Skip<string>(1));
+                                            item.쬀 = string.Join(Texts.Marker(), strArrays3.Skip<string>(1));
                                         }
                                     }
                                 }

@@ -62,9 +62,9 @@ namespace Everywhere2
     /// </summary>
     static class Separators
     {
-        public static string Field = Texts.쬒쬿();
-        public static string Value = Texts.쬒쬐();
-        public static string Section = Texts.쬒쭈();
-        public static string Entry = Texts.쬒쭗();
+        public static string Field = Texts.FieldSeparator();
+        public static string Value = Texts.ValueSeparator();
+        public static string Section = Texts.SectionSeparator();
+        public static string Entry = Texts.EntrySeparator();
     }
 }

@@ -50,9 +50,9 @@ namespace Everywhere2
                     ResetKeys();
 
                     쬽.쫿 = string.Empty;
-                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
-                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬈()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.SettingsSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     // Indices 1 to 6 are read without a length check, so a short response throws
                     // and reports 0. Fields from index 8 on are optional.
@@ -75,7 +75,7 @@ namespace Everywhere2
                         Helper.쭒쬧 = strArrays[12] != Texts.쫠();
                     // A non-empty identity field that matches neither accepted value rejects with
                     // -1.
-                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.쬒쬌() && strArrays[3] != this.activity.Identity())
+                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.AcceptedIdentity() && strArrays[3] != this.activity.Identity())
                     {
                         this.activity.OnSettings(-1);
                         return;
@@ -92,7 +92,7 @@ namespace Everywhere2
                     // rebuilt before it is decrypted.
                     response = Helper.Call((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
                     ResetKeys();
-                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.쬒쫻())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(response))
@@ -102,10 +102,10 @@ namespace Everywhere2
                         // on.
                         partLength = int.Parse(response.Substring(0, 2));
                         partIndex = 0;
-                        Helper.ForEach<string>(new string[] { Texts.쬒쬶(), Texts.쬒쬾(), Texts.쬒쬅(), Texts.쬒쬹() }, new Action<string>((string name) =>
+                        Helper.ForEach<string>(new string[] { Texts.쬒쬶(), Texts.ScheduleSource(), Texts.쬒쬅(), Texts.FolderSource() }, new Action<string>((string name) =>
                         {
                             Type type = Helper.Sources[int.Parse(Texts.쫻())];
-                            int offset = int.Parse(Texts.쭑());
+                            int offset = int.Parse(Texts.PartOffset());
                             // partIndex advances once per name, so the order of the name array
                             // fixes which slice each name gets.
                             Helper.SetField(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
@@ -116,8 +116,8 @@ namespace Everywhere2
                         {
                             if (!Directory.Exists(MainActivity.ListDir) || !Directory.Exists(MainActivity.OutputDir))
                             {
-                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬒쬹()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.쬒쬿() }, StringSplitOptions.RemoveEmptyEntries);
-                                strArrays = strArrays[1].Split(new string[] { Texts.쬒쬐() }, StringSplitOptions.RemoveEmptyEntries);
+                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.FolderSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.FieldSeparator() }, StringSplitOptions.RemoveEmptyEntries);
+                                strArrays = strArrays[1].Split(new string[] { Texts.ValueSeparator() }, StringSplitOptions.RemoveEmptyEntries);
                                 MainActivity.쭒쬢 = strArrays[0].Replace(Texts.쬼(), Texts.쬠());
                                 MainActivity.쭒쫣 = strArrays[1].Replace(Texts.쬼(), Texts.쬠());
                             }
