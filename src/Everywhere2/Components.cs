@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using Square.OkHttp3;
 using FenleVan;
-using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -82,7 +81,7 @@ namespace Everywhere2 {
         public PlayerDataSource(MainActivity activity, OkHttpClient client) {
             this.client = client;
             this.activity = activity;
-            source = new DataSource(true, (Square.OkHttp3.ICallFactory)this.client, this.activity);
+            source = new DataSource(true, this.client, this.activity);
         }
         /// <summary>
         /// Header and request-property calls are accepted but ignored, so headers come only from
@@ -149,7 +148,7 @@ namespace Everywhere2 {
                 // If building or proceeding with the request throws, a synthetic response with
                 // status 999 is returned instead of an exception. The caller then sees an ordinary
                 // failed response.
-                return new Response.Builder().Request(chain.Request()).Protocol(Protocol.Http11).Code(999).Message(Strings.Instance.Blank()).Body(ResponseBody.Create((MediaType)null, Strings.Instance.ErrorBody())).Build();
+                return new Response.Builder().Request(chain.Request()).Protocol(Protocol.Http11).Code(999).Message(Strings.Instance.Blank()).Body(ResponseBody.Create(null, Strings.Instance.ErrorBody())).Build();
             }
         }
     }
@@ -250,24 +249,24 @@ namespace Everywhere2 {
         /// if bridgeType was cleared.
         /// </summary>
         public string Compute(object first, object second) {
-            if (bridgeType == (Type)null) {
+            if (bridgeType == null) {
                 bridgeType = BuildType();
             }
-            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), (object)null, new object[] { handle, first, second }).ToString();
+            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.ComputeFunction()), null, new object[] { handle, first, second }).ToString();
         }
 
         public object Decode(object first, object second, object third) {
-            if (bridgeType == (Type)null) {
+            if (bridgeType == null) {
                 bridgeType = BuildType();
             }
-            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.DecodeFunction()), (object)null, new object[] { handle, first, second, third });
+            return Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.DecodeFunction()), null, new object[] { handle, first, second, third });
         }
 
         public void Initialize() {
             bridgeType = BuildType();
             // Create takes no arguments, so it is invoked with a null argument array. The handle
             // it returns is passed as the first argument to every other native call.
-            handle = Helper.FindMethod(bridgeType, Strings.Instance.CreateFunction()).Invoke((object)null, (object[])null);
+            handle = Helper.FindMethod(bridgeType, Strings.Instance.CreateFunction()).Invoke(null, null);
         }
 
         public void Dispose() {
@@ -275,10 +274,10 @@ namespace Everywhere2 {
                 // Free runs only for a handle that Create actually returned. Any failure is
                 // swallowed, so Dispose never throws.
                 if (handle != null) {
-                    if (bridgeType == (Type)null) {
+                    if (bridgeType == null) {
                         bridgeType = BuildType();
                     }
-                    Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.FreeFunction()), (object)null, new object[] { handle });
+                    Helper.Invoke(Helper.FindMethod(bridgeType, Strings.Instance.FreeFunction()), null, new object[] { handle });
                 }
             }
             catch (Exception) {
@@ -333,7 +332,7 @@ namespace Everywhere2 {
                         // 0, so the first server is used.
                         index = (StringExtensions.ToInt(System.IO.File.ReadAllText(path)) + 1) % servers.Count;
                     }
-                    Helper.Save((object)index, path);
+                    Helper.Save(index, path);
                 }
                 catch (Exception) {
                 }
@@ -431,7 +430,7 @@ namespace Everywhere2 {
         public override Android.Views.View GetView(int position, Android.Views.View? convertView, Android.Views.ViewGroup? parent) {
             // A fresh view is inflated for every position. Load failures are caught, so a row
             // still shows even if its name or image fails.
-            View view = inflater.Inflate(2131558449, (Android.Views.ViewGroup)null);
+            View view = inflater.Inflate(2131558449, null);
             try {
                 view.FindViewById<TextView>(2131361862).Text = Items()[position].Name;
                 activity.Picasso.Load(Items()[position].Image).Into(view.FindViewById<ImageView>(2131361813));
@@ -449,7 +448,7 @@ namespace Everywhere2 {
         private readonly List<Channel> items;
         public ChannelAdapter(MainActivity activity, List<Channel> items) {
             this.items = items;
-            inflater = LayoutInflater.From((Context)activity);
+            inflater = LayoutInflater.From(activity);
             this.activity = activity;
         }
 
@@ -475,7 +474,7 @@ namespace Everywhere2 {
         }
 
         public override View? GetView(int position, View? convertView, ViewGroup? parent) {
-            View view = inflater.Inflate(2131558483, (Android.Views.ViewGroup)null);
+            View view = inflater.Inflate(2131558483, null);
             try {
                 view.FindViewById<TextView>(2131361862).Text = Items()[position].Name;
 
@@ -499,8 +498,8 @@ namespace Everywhere2 {
             // 0 is View.VISIBLE, so this branch runs whenever the controller hides. The system
             // bars are hidden along with it.
             if (visibility != 0) {
-                ((View)((View)activity.PlayerView).FindViewById<ViewGroup>(2131361828)).Visibility = ViewStates.Gone;
-                AndroidX.Core.View.WindowInsetsControllerCompat controller = AndroidX.Core.View.WindowCompat.GetInsetsController(((Android.App.Activity)activity).Window, ((Android.App.Activity)activity).Window.DecorView);
+                activity.PlayerView.FindViewById<ViewGroup>(2131361828).Visibility = ViewStates.Gone;
+                AndroidX.Core.View.WindowInsetsControllerCompat controller = AndroidX.Core.View.WindowCompat.GetInsetsController(activity.Window, activity.Window.DecorView);
                 controller.Hide(AndroidX.Core.View.WindowInsetsCompat.Type.StatusBars());
                 controller.Hide(AndroidX.Core.View.WindowInsetsCompat.Type.NavigationBars());
                 // Bars hidden this way reappear briefly when the user swipes from an edge, then
