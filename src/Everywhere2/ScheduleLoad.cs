@@ -28,55 +28,55 @@ namespace Everywhere2
             {
                 try
                 {
-                    Schedule = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.ScheduleSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    Schedule = Helper.Call(null, null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.ScheduleSource()), Helper.Call(activity, null, null), false }).ToString();
                     // Decrypts the fetched text. An empty result falls through to the failure
                     // report below.
                     Schedule = Helper.Unwrap(Helper.Decrypt(Schedule, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(Schedule))
                     {
-                        string text = Helper.LocalPath(Texts.GroupsFile());
-                        string texts = Helper.LocalPath(Texts.LabelsFile());
-                        string texts1 = Helper.LocalPath(Texts.LinksFile());
+                        string groupsPath = Helper.LocalPath(Texts.GroupsFile());
+                        string labelsPath = Helper.LocalPath(Texts.LabelsFile());
+                        string linksPath = Helper.LocalPath(Texts.LinksFile());
                         // The bundled asset is copied only when the local file is missing, so an
                         // existing local copy is never overwritten.
-                        if (!File.Exists(text))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.GroupsFile()), text);
-                        if (!File.Exists(texts))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.LabelsFile()), texts);
-                        if (!File.Exists(texts1))
-                            Helper.CopyAsset(activity.Assets.Open(Texts.LinksFile()), texts1);
-                        string[] strArrays = File.ReadAllText(text).Split('@');
+                        if (!File.Exists(groupsPath))
+                            Helper.CopyAsset(activity.Assets.Open(Texts.GroupsFile()), groupsPath);
+                        if (!File.Exists(labelsPath))
+                            Helper.CopyAsset(activity.Assets.Open(Texts.LabelsFile()), labelsPath);
+                        if (!File.Exists(linksPath))
+                            Helper.CopyAsset(activity.Assets.Open(Texts.LinksFile()), linksPath);
+                        string[] groups = File.ReadAllText(groupsPath).Split('@');
                         // Link table entries are "id#value" separated by '@'. A duplicate id or a
                         // non-numeric id throws, and the outer catch turns that into a failure
                         // report.
-                        Dictionary<ulong, string> dictionaries = (
-                            from a in File.ReadAllText(texts1).Split('@')
+                        Dictionary<ulong, string> links = (
+                            from a in File.ReadAllText(linksPath).Split('@')
                             where a.Length > 0
-                            select a.Split('#')).ToDictionary<string[], ulong, string>((string[] a) => ulong.Parse(a[0]), (string[] a) => a[1]);
-                        Dictionary<int, string> nums = new Dictionary<int, string>();
+                            select a.Split('#')).ToDictionary(a => ulong.Parse(a[0]), a => a[1]);
+                        Dictionary<int, string> labels = new Dictionary<int, string>();
                         // Label table with the same "id#text" layout. Empty entries are skipped,
                         // but a duplicate key makes Add throw.
-                        string[] strArrays1 = File.ReadAllText(texts).Split('@');
-                        for (int i = 0; i < strArrays1.Length; i++)
+                        string[] labelEntries = File.ReadAllText(labelsPath).Split('@');
+                        for (int i = 0; i < labelEntries.Length; i++)
                         {
-                            string str = strArrays1[i];
-                            if (!string.IsNullOrEmpty(str))
+                            string entry = labelEntries[i];
+                            if (!string.IsNullOrEmpty(entry))
                             {
-                                string[] strArrays2 = str.Split('#');
-                                nums.Add(int.Parse(strArrays2[0]), strArrays2[1]);
+                                string[] fields = entry.Split('#');
+                                labels.Add(int.Parse(fields[0]), fields[1]);
                             }
                         }
                         // Part 0 is a '-' separated header and parts 1 to 3 are the three
                         // sections. Fewer than four parts throws an index error, which ends in the
                         // failure report.
                         string[] parts = Schedule.Split(new string[] { Separators.Section }, StringSplitOptions.None);
-                        Dictionary<int, List<Group>> nums1 = new Dictionary<int, List<Group>>();
-                        nums1.Add(0, BuildGroups(parts[1], strArrays, dictionaries, nums));
-                        nums1.Add(1, BuildGroups(parts[2], strArrays, dictionaries, nums));
-                        nums1.Add(2, BuildGroups(parts[3], strArrays, dictionaries, nums));
+                        Dictionary<int, List<Group>> sections = new Dictionary<int, List<Group>>();
+                        sections.Add(0, BuildGroups(parts[1], groups, links, labels));
+                        sections.Add(1, BuildGroups(parts[2], groups, links, labels));
+                        sections.Add(2, BuildGroups(parts[3], groups, links, labels));
                         // The return keeps the failure report below from also being sent after
                         // success.
-                        this.activity.OnSchedule('1', (object)nums1, 1, (object)parts[0].Split('-'));
+                        this.activity.OnSchedule('1', sections, 1, parts[0].Split('-'));
                         return;
                     }
                 }
@@ -84,7 +84,7 @@ namespace Everywhere2
                 {
                 }
             }
-            this.activity.OnSchedule('0', (object)null, 1, (object)null);
+            this.activity.OnSchedule('0', null, 1, null);
         }
         /// <summary>
         /// Each '@' entry is "groupId_linkId|a-b|a-b_...". For example, "5_12|3-4" gives one item
@@ -94,79 +94,79 @@ namespace Everywhere2
         private static List<Group> BuildGroups(string data, string[] groups, Dictionary<ulong, string> links, Dictionary<int, string> labels)
         {
             List<Group> list = new List<Group>();
-            foreach (string str in data.Split('@').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>())
+            foreach (string entry in data.Split('@').Where(a => !string.IsNullOrEmpty(a)).ToArray())
             {
-                string[] strArrays = str.Split('_').Where<string>((string a) => !string.IsNullOrEmpty(a)).ToArray<string>();
-                string str1 = strArrays[0];
+                string[] parts = entry.Split('_').Where(a => !string.IsNullOrEmpty(a)).ToArray();
+                string groupId = parts[0];
                 // An entry whose group id is not in the groups file is dropped whole.
-                Group group = FindGroup(groups, str1);
+                Group group = FindGroup(groups, groupId);
                 if (group != null)
                 {
-                    for (int i = 1; i < strArrays.Length; i++)
+                    for (int i = 1; i < parts.Length; i++)
                     {
-                        string[] strArrays1 = (
-                            from a in strArrays[i].Split('|')
+                        string[] linkParts = (
+                            from a in parts[i].Split('|')
                             where !string.IsNullOrEmpty(a)
-                            select a).ToArray<string>();
-                        ulong num;
-                        // A link id that does not parse leaves num at 0, so the lookup then uses
+                            select a).ToArray();
+                        ulong linkId;
+                        // A link id that does not parse leaves linkId at 0, so the lookup then uses
                         // key 0.
-                        ulong.TryParse(strArrays1[0], out num);
-                        for (int j = 1; j < strArrays1.Length; j++)
+                        ulong.TryParse(linkParts[0], out linkId);
+                        for (int j = 1; j < linkParts.Length; j++)
                         {
-                            string[] strArrays2 = strArrays1[j].Split('-');
-                            Item item = CreateItem(group, labels, strArrays2[0], strArrays2[1]);
+                            string[] fields = linkParts[j].Split('-');
+                            Item item = CreateItem(group, labels, fields[0], fields[1]);
                             if (group.Items == null)
                                 group.Items = new List<Item>();
-                            links.TryGetValue(num, out item.Link);
+                            links.TryGetValue(linkId, out item.Link);
                             // Items with no link or either label missing are discarded. The list
                             // is created even when nothing gets added.
                             if (!string.IsNullOrEmpty(item.Link) && !string.IsNullOrEmpty(item.FirstLabel) && !string.IsNullOrEmpty(item.SecondLabel))
                             {
-                                item.SetId(strArrays2[0], strArrays2[1], num);
+                                item.SetId(fields[0], fields[1], linkId);
                                 group.Items.Add(item);
                                 // An optional third field picks the form of 쬰 and 쫣 by its shape:
                                 // it ends in a digit, starts with a digit, or is two or three
                                 // characters long.
-                                if (strArrays2.Length == 3)
+                                if (fields.Length == 3)
                                 {
-                                    if (char.IsDigit(strArrays2[2].Last<char>()))
+                                    if (char.IsDigit(fields[2].Last()))
                                     {
-                                        int num1 = int.Parse(Helper.Digits(strArrays2[2]));
-                                        Item.쬎.TryGetValue(num1, out item.쬰);
-                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
+                                        int number = int.Parse(Helper.Digits(fields[2]));
+                                        Item.쬎.TryGetValue(number, out item.쬰);
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(fields[2]));
                                     }
-                                    else if (char.IsDigit(strArrays2[2].First<char>()))
+                                    else if (char.IsDigit(fields[2].First()))
                                     {
-                                        item.쬰 = string.Concat(Helper.Digits(strArrays2[2]), Texts.NumberSuffix());
-                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
+                                        item.쬰 = string.Concat(Helper.Digits(fields[2]), Texts.NumberSuffix());
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(fields[2]));
                                     }
-                                    else if (strArrays2[2].Length == 2)
+                                    else if (fields[2].Length == 2)
                                     {
                                         item.쬰 = Texts.TwoLetterText();
-                                        item.쫣 = Helper.Upper(Helper.NonDigits(strArrays2[2]));
+                                        item.쫣 = Helper.Upper(Helper.NonDigits(fields[2]));
                                     }
-                                    else if (strArrays2[2].Length == 3)
+                                    else if (fields[2].Length == 3)
                                     {
                                         item.쬰 = Texts.ThreeLetterText();
-                                        item.쫣 = Helper.TitleCase(Helper.NonDigits(strArrays2[2]));
+                                        item.쫣 = Helper.TitleCase(Helper.NonDigits(fields[2]));
                                     }
                                     if (item.쫣 != null && item.쫣.Contains(Texts.Marker()))
                                     {
                                         // When the marker is present, the first line stays in 쫣
                                         // and the rest is rejoined into 쬀.
-                                        string[] strArrays3 = item.쫣.Split('\n');
-                                        if (strArrays3.Length > 1)
+                                        string[] lines = item.쫣.Split('\n');
+                                        if (lines.Length > 1)
                                         {
-                                            item.쫣 = strArrays3[0];
-                                            item.쬀 = string.Join(Texts.Marker(), strArrays3.Skip<string>(1));
+                                            item.쫣 = lines[0];
+                                            item.쬀 = string.Join(Texts.Marker(), lines.Skip(1));
                                         }
                                     }
                                 }
                             }
                         }
                     }
-                    if (group.Items != null && group.Items.Any<Item>())
+                    if (group.Items != null && group.Items.Any())
                         list.Add(group);
                 }
             }
@@ -178,17 +178,17 @@ namespace Everywhere2
         /// </summary>
         private static Group FindGroup(string[] groups, string id)
         {
-            Group a1 = null;
+            Group group = null;
             for (int i = 0; i < groups.Length; i++)
             {
-                string[] strArrays = groups[i].Split('#');
-                if (id == strArrays[0])
+                string[] fields = groups[i].Split('#');
+                if (id == fields[0])
                 {
-                    a1 = new Group(id, strArrays[2], strArrays[1]);
+                    group = new Group(id, fields[2], fields[1]);
                     break;
                 }
             }
-            return a1;
+            return group;
         }
         private static Item CreateItem(Group group, Dictionary<int, string> labels, string first, string second)
         {

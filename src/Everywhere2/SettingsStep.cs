@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FenleVan;
 
 namespace Everywhere2
@@ -37,7 +36,7 @@ namespace Everywhere2
         public override void Execute()
         {
             // Stays 0, meaning failure, unless the whole second stage succeeds.
-            int num = 0;
+            int result = 0;
             if (!activity.SkipLoading())
             {
                 try
@@ -50,49 +49,49 @@ namespace Everywhere2
                     ResetKeys();
 
                     쬽.쫿 = string.Empty;
-                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt(0), this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
-                    response = Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.SettingsSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Call(null, null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.SettingsSource()), Helper.Call(activity, null, null), false }).ToString();
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     // Indices 1 to 6 are read without a length check, so a short response throws
                     // and reports 0. Fields from index 8 on are optional.
-                    string[] strArrays = response.Split(new string[] { Separators.Field }, StringSplitOptions.None);
-                    Helper.Pins = strArrays[1].Split(new string[] { Separators.Value }, StringSplitOptions.None);
-                    Helper.쭒쭌 = strArrays[2].Split(new string[] { Separators.Entry }, StringSplitOptions.None);
-                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쫽(), strArrays[5]);
-                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬮(), strArrays[6]);
-                    Helper.쭒쭆 = (strArrays.Length > 8 ? strArrays[8] : Texts.쬪());
-                    if (strArrays.Length > 9 && !string.IsNullOrEmpty(strArrays[9]))
-                        this.activity.Hashes.AddRange(strArrays[9].Split('#'));
-                    if (strArrays.Length > 10 && !string.IsNullOrEmpty(strArrays[10]))
-                        this.activity.쭒쫢.AddRange(strArrays[10].Split('#'));
-                    if (strArrays.Length > 11 && strArrays[11].Length > 1)
+                    string[] fields = response.Split(new string[] { Separators.Field }, StringSplitOptions.None);
+                    Helper.Pins = fields[1].Split(new string[] { Separators.Value }, StringSplitOptions.None);
+                    Helper.쭒쭌 = fields[2].Split(new string[] { Separators.Entry }, StringSplitOptions.None);
+                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쫽(), fields[5]);
+                    Helper.SetField(Helper.Sources[int.Parse(Texts.쫻())], Texts.쬮(), fields[6]);
+                    Helper.쭒쭆 = fields.Length > 8 ? fields[8] : Texts.쬪();
+                    if (fields.Length > 9 && !string.IsNullOrEmpty(fields[9]))
+                        this.activity.Hashes.AddRange(fields[9].Split('#'));
+                    if (fields.Length > 10 && !string.IsNullOrEmpty(fields[10]))
+                        this.activity.쭒쫢.AddRange(fields[10].Split('#'));
+                    if (fields.Length > 11 && fields[11].Length > 1)
                     {
-                        this.activity.쭒쫧 = strArrays[11][0] == '1';
-                        this.activity.쭒쭉 = strArrays[11][1] == '1';
+                        this.activity.쭒쫧 = fields[11][0] == '1';
+                        this.activity.쭒쭉 = fields[11][1] == '1';
                     }
-                    if (strArrays.Length > 12)
-                        Helper.쭒쬧 = strArrays[12] != Texts.쫠();
+                    if (fields.Length > 12)
+                        Helper.쭒쬧 = fields[12] != Texts.쫠();
                     // A non-empty identity field that matches neither accepted value rejects with
                     // -1.
-                    if (!string.IsNullOrEmpty(strArrays[3]) && strArrays[3] != Texts.AcceptedIdentity() && strArrays[3] != this.activity.Identity())
+                    if (!string.IsNullOrEmpty(fields[3]) && fields[3] != Texts.AcceptedIdentity() && fields[3] != this.activity.Identity())
                     {
                         this.activity.OnSettings(-1);
                         return;
                     }
-                    int num1;
+                    int version;
                     // A required version above the app's own value also rejects with -1.
-                    if (int.TryParse(strArrays[4], out num1) && num1 > AppInfo.Code)
+                    if (int.TryParse(fields[4], out version) && version > AppInfo.Code)
                     {
                         this.activity.OnSettings(-1);
                         return;
                     }
-                    Helper.ApplyFields(strArrays, this.activity);
+                    Helper.ApplyFields(fields, this.activity);
                     // Field 0 supplies the source for the second fetch. The values are reset and
                     // rebuilt before it is decrypted.
-                    response = Helper.Call((object)null, (Type)null, new object[] { strArrays.ElementAt<string>(0), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString();
+                    response = Helper.Call(null, null, new object[] { fields[0], Helper.Call(activity, null, null), false }).ToString();
                     ResetKeys();
-                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt<MethodInfo>(0), (object)this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
+                    Helper.Append(Helper.Key1, Helper.NativeText(Helper.Invoke(Helper.MethodsTaking(Helper.Sources[int.Parse(Texts.BridgeIndex())], Texts.쫻()).ElementAt(0), this.activity.Bridge, new object[] { Helper.Key2, Helper.Key3, Helper.Key4 })));
                     Helper.Append(Helper.Key1, Helper.KeySuffix.ToString());
                     response = Helper.Unwrap(Helper.Decrypt(response, Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString()));
                     if (!string.IsNullOrEmpty(response))
@@ -102,7 +101,7 @@ namespace Everywhere2
                         // on.
                         partLength = int.Parse(response.Substring(0, 2));
                         partIndex = 0;
-                        Helper.ForEach<string>(new string[] { Texts.쬒쬶(), Texts.ScheduleSource(), Texts.쬒쬅(), Texts.FolderSource() }, new Action<string>((string name) =>
+                        Helper.ForEach(new string[] { Texts.쬒쬶(), Texts.ScheduleSource(), Texts.쬒쬅(), Texts.FolderSource() }, name =>
                         {
                             Type type = Helper.Sources[int.Parse(Texts.쫻())];
                             int offset = int.Parse(Texts.PartOffset());
@@ -110,37 +109,37 @@ namespace Everywhere2
                             // fixes which slice each name gets.
                             Helper.SetField(type, name, long.Parse(response.Substring(offset + partLength * partIndex++, partLength)).ToString());
                         }
-                        ));
+                        );
                         // A failure here is swallowed and does not change the success result.
                         try
                         {
                             if (!Directory.Exists(MainActivity.ListDir) || !Directory.Exists(MainActivity.OutputDir))
                             {
-                                strArrays = Helper.Unwrap(Helper.Decrypt(Helper.Call((object)null, (Type)null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.FolderSource()), Helper.Call((object)activity, (Type)null, (object[])null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.FieldSeparator() }, StringSplitOptions.RemoveEmptyEntries);
-                                strArrays = strArrays[1].Split(new string[] { Texts.ValueSeparator() }, StringSplitOptions.RemoveEmptyEntries);
-                                MainActivity.쭒쬢 = strArrays[0].Replace(Texts.쬼(), Texts.쬠());
-                                MainActivity.쭒쫣 = strArrays[1].Replace(Texts.쬼(), Texts.쬠());
+                                fields = Helper.Unwrap(Helper.Decrypt(Helper.Call(null, null, new object[] { Helper.Lookup(Helper.Sources[int.Parse(Texts.쫻())], Texts.FolderSource()), Helper.Call(activity, null, null), false }).ToString(), Helper.Key1.ToString(), Helper.Key2.ToString(), Helper.Key3.ToString(), Helper.Key4.ToString())).Split(new string[] { Texts.FieldSeparator() }, StringSplitOptions.RemoveEmptyEntries);
+                                fields = fields[1].Split(new string[] { Texts.ValueSeparator() }, StringSplitOptions.RemoveEmptyEntries);
+                                MainActivity.쭒쬢 = fields[0].Replace(Texts.쬼(), Texts.쬠());
+                                MainActivity.쭒쫣 = fields[1].Replace(Texts.쬼(), Texts.쬠());
                             }
                         }
                         catch (Exception)
                         {
                         }
-                        num = 1;
+                        result = 1;
                     }
                 }
                 catch (Exception)
                 {
-                    num = 0;
+                    result = 0;
                 }
             }
-            if (num == 0)
+            if (result == 0)
             {
                 // On failure, the bridge is replaced with a fresh instance before reporting.
                 this.activity.Bridge?.Dispose();
                 this.activity.Bridge = new NativeBridge();
                 this.activity.Bridge.Compute(0, 0);
             }
-            this.activity.OnSettings(num);
+            this.activity.OnSettings(result);
         }
         public static void ResetKeys()
         {
