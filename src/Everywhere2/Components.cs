@@ -76,7 +76,7 @@ namespace Everywhere2 {
         public PlayerDataSource(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) {
         }
         /// <summary>
-        /// All transfers go through one OkHttpSource built on the shared client.
+        /// All transfers go through one DataSource built on the shared client.
         /// </summary>
         public PlayerDataSource(MainActivity activity, OkHttpClient client) {
             this.client = client;

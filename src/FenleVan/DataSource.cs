@@ -25,7 +25,7 @@ namespace FenleVan
 
     /// <summary>
     /// ExoPlayer data source: URIs not ending with the stream suffix go to OkHttp, and the rest are
-    /// fetched directly over connections checked by Pinning.Validate.
+    /// fetched directly over connections checked by ValidateServerCertificate.
     /// </summary>
     public class DataSource : BaseDataSource
     {
@@ -46,7 +46,7 @@ namespace FenleVan
         HashSource _hashSource;
 
         bool _isLegacy = true;
-        CancellationTokenSource _cancallationToken = new CancellationTokenSource();
+        CancellationTokenSource _cancellationToken = new CancellationTokenSource();
         bool _isActive = true;
         int _statusCode = 200;
         bool _isReady = true;
@@ -72,12 +72,12 @@ namespace FenleVan
             return equal;
         }
 
-		public DataSource(bool p0, ICallFactory p1) : base(p0)
+		public DataSource(bool isNetwork, ICallFactory callFactory) : base(isNetwork)
         {
-			_dash = new OkHttpDataSource(p1, Config.Agent);
+			_dash = new OkHttpDataSource(callFactory, Config.Agent);
         }
 
-		public DataSource(bool p0, ICallFactory p1, HashSource hashSource) : this(p0, p1)
+		public DataSource(bool isNetwork, ICallFactory callFactory, HashSource hashSource) : this(isNetwork, callFactory)
 		{
 			_hashSource = hashSource;
 
@@ -93,69 +93,62 @@ namespace FenleVan
 			}
 		}
 
-		public override long Open(DataSpec p0)
+		public override long Open(DataSpec dataSpec)
 		{
-			try
+			uriString = dataSpec.Uri.ToString();
+			// The mode is chosen for each Open call, and Read, Close, ResponseCode and headers
+			// all follow the same flag.
+			_isLegacy = !uriString.EndsWith(Strings.Values.streamSuffix());
+
+			if (_isLegacy)
 			{
-				uriString = p0.Uri.ToString();
-				// The mode is chosen for each Open call, and Read, Close, ResponseCode and headers
-				// all follow the same flag.
-				_isLegacy = !uriString.EndsWith(Strings.Values.streamSuffix());
-
-				if (_isLegacy)
-				{
-					return _dash.Open(p0);
-				}
-
-				var position = p0.Position;
-				var length = p0.Length;
-
-				_bytesToRead = _bytesRead = 0;
-
-				TransferInitializing(p0);
-
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Strings.Values.streamScheme() + p0.Uri.Host + Encoding.UTF8.GetString(_hashSource.getHash(0)).Substring(4));
-
-                request.AllowReadStreamBuffering = false;
-
-                request.Timeout = 20000;
-                request.AutomaticDecompression = DecompressionMethods.GZip;
-
-				request.ServerCertificateValidationCallback = ValidateServerCertificate;
-				request.UserAgent = Config.Agent;
-
-                if (length != -1)
-                {
-                    // Whole-file requests with position 0 and length MaxValue send no Range
-                    // header. The range ends at its last byte.
-                    if (position != 0 || length != long.MaxValue)
-                    {
-                        request.AddRange(position, position + length - 1);
-                    }
-                }
-                else if (position != 0)
-                {
-                    request.AddRange(position);
-                }
-
-				var response = (HttpWebResponse)request.GetResponse();
-				_statusCode = (int)response.StatusCode;
-
-				_file = response.GetResponseStream();
-
-				var contentLength = response.ContentLength;
-				// The requested length wins over Content-Length. -1 means unknown, and Read then
-				// keeps going until the stream ends.
-				_bytesToRead = p0.Length != -1 ? p0.Length : contentLength != -1 ? contentLength : -1;
-
-				TransferStarted(p0);
-
-				return _bytesToRead;
+				return _dash.Open(dataSpec);
 			}
-			catch (Exception e)
-			{
-				throw;
-			}
+
+			var position = dataSpec.Position;
+			var length = dataSpec.Length;
+
+			_bytesToRead = _bytesRead = 0;
+
+			TransferInitializing(dataSpec);
+
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Strings.Values.streamScheme() + dataSpec.Uri.Host + Encoding.UTF8.GetString(_hashSource.getHash(0)).Substring(4));
+
+            request.AllowReadStreamBuffering = false;
+
+            request.Timeout = 20000;
+            request.AutomaticDecompression = DecompressionMethods.GZip;
+
+			request.ServerCertificateValidationCallback = ValidateServerCertificate;
+			request.UserAgent = Config.Agent;
+
+            if (length != -1)
+            {
+                // Whole-file requests with position 0 and length MaxValue send no Range
+                // header. The range ends at its last byte.
+                if (position != 0 || length != long.MaxValue)
+                {
+                    request.AddRange(position, position + length - 1);
+                }
+            }
+            else if (position != 0)
+            {
+                request.AddRange(position);
+            }
+
+			var response = (HttpWebResponse)request.GetResponse();
+			_statusCode = (int)response.StatusCode;
+
+			_file = response.GetResponseStream();
+
+			var contentLength = response.ContentLength;
+			// The requested length wins over Content-Length. -1 means unknown, and Read then
+			// keeps going until the stream ends.
+			_bytesToRead = dataSpec.Length != -1 ? dataSpec.Length : contentLength != -1 ? contentLength : -1;
+
+			TransferStarted(dataSpec);
+
+			return _bytesToRead;
 		}
 
         void fillResponseHeaders()
@@ -172,61 +165,45 @@ namespace FenleVan
 
         public override int Read(byte[] buffer, int offset, int length)
         {
-            try
+            if (_isLegacy)
             {
-                if (_isLegacy)
-                {
-                    try { return _dash.Read(buffer, offset, length); }
-                    catch(Exception e) { throw; }
-                }
+                return _dash.Read(buffer, offset, length);
+            }
 
-                if (length == 0)
-                {
-                    return 0;
-                }
+            if (length == 0)
+            {
+                return 0;
+            }
 
-                // Once the known length has been read, this returns -1 (end of input) without
-                // touching the stream.
-                if (_bytesToRead != -1)
-                {
-                    var bytesRemaining = _bytesToRead - _bytesRead;
-                    if (bytesRemaining == 0)
-                    {
-                        return -1;
-                    }
-                    length = (int)Math.Min(length, bytesRemaining);
-                }
-
-                if (_file == null)
-                {
-                    return 0;
-                }
-
-                int numbRead;
-
-                try
-                {
-                    numbRead = _file.Read(buffer, offset, length);
-                }
-                catch(Java.IO.IOException e)
-                {
-                    throw;
-                }
-                if (numbRead <= 0)
+            // Once the known length has been read, this returns -1 (end of input) without
+            // touching the stream.
+            if (_bytesToRead != -1)
+            {
+                var bytesRemaining = _bytesToRead - _bytesRead;
+                if (bytesRemaining == 0)
                 {
                     return -1;
                 }
-
-                _bytesRead += numbRead;
-
-                BytesTransferred(numbRead);
-
-                return numbRead;
+                length = (int)Math.Min(length, bytesRemaining);
             }
-            catch (Exception e)
+
+            if (_file == null)
             {
-                throw;
+                return 0;
             }
+
+            int numbRead = _file.Read(buffer, offset, length);
+
+            if (numbRead <= 0)
+            {
+                return -1;
+            }
+
+            _bytesRead += numbRead;
+
+            BytesTransferred(numbRead);
+
+            return numbRead;
         }
 
 		/// <summary>
@@ -263,11 +240,11 @@ namespace FenleVan
 
             try
             {
-				if (_cancallationToken != null)
+				if (_cancellationToken != null)
 				{
 					// Cancelled once and then set to null, so a second Close skips this step.
-					_cancallationToken.Cancel();
-					_cancallationToken = null;
+					_cancellationToken.Cancel();
+					_cancellationToken = null;
 				}
 			}
 			catch(Exception e)
