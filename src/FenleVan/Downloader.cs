@@ -105,14 +105,14 @@ namespace FenleVan
                     int n = 0;
                     byte[] buffer = new byte[BUFFER_SIZE];
 
-                    using FileStream destinationStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+                    using FileStream chunkStream = new FileStream(file, FileMode.Open, FileAccess.Read);
 
-                    while ((n = destinationStream.Read(buffer, 0, BUFFER_SIZE)) > 0)
+                    while ((n = chunkStream.Read(buffer, 0, BUFFER_SIZE)) > 0)
                     {
                         fileStream.Write(buffer, 0, n);
                     }
 
-                    destinationStream.Close();
+                    chunkStream.Close();
                 }
                 fileStream.Close();
                 // The parts are deleted only after the whole output has been written, so a failed
@@ -473,7 +473,7 @@ namespace FenleVan
                     // download.
                     try
                     {
-                        pOnProgress?.Invoke((long)progress, (long)totalUnits);
+                        pOnProgress?.Invoke(progress, totalUnits);
                     }
                     catch (Exception e)
                     {
@@ -531,7 +531,7 @@ namespace FenleVan
                 {
                     downloadVideo(instance.video);
                 }
-                ((Thread)instance).start();
+                instance.start();
                 result = true;
             }
             return result;
