@@ -495,9 +495,9 @@ namespace Everywhere2 {
         }
 
         public void OnVisibilityChanged(int visibility) {
-            // 0 is View.VISIBLE, so this branch runs whenever the controller hides. The system
-            // bars are hidden along with it.
-            if (visibility != 0) {
+            // This branch runs whenever the controller hides. The system bars are hidden along
+            // with it.
+            if (visibility != (int)ViewStates.Visible) {
                 activity.PlayerView.FindViewById<ViewGroup>(2131361828).Visibility = ViewStates.Gone;
                 AndroidX.Core.View.WindowInsetsControllerCompat controller = AndroidX.Core.View.WindowCompat.GetInsetsController(activity.Window, activity.Window.DecorView);
                 controller.Hide(AndroidX.Core.View.WindowInsetsCompat.Type.StatusBars());
@@ -574,13 +574,13 @@ namespace Everywhere2 {
         /// to the live edge and re-prepares. Any other code caps quality and does not re-prepare.
         /// </summary>
         public void OnPlayerError(Com.Google.Android.Exoplayer2.PlaybackException error) {
-            if (error.ErrorCode == 3002) {
+            if (error.ErrorCode == Com.Google.Android.Exoplayer2.PlaybackException.ErrorCodeParsingManifestMalformed) {
                 player.SeekToDefaultPosition();
                 player.Prepare();
             } else {
                 bool prepare = true;
-                if (error.ErrorCode != 2004) {
-                    if (error.ErrorCode == 1002) {
+                if (error.ErrorCode != Com.Google.Android.Exoplayer2.PlaybackException.ErrorCodeIoBadHttpStatus) {
+                    if (error.ErrorCode == Com.Google.Android.Exoplayer2.PlaybackException.ErrorCodeBehindLiveWindow) {
                         player.SeekToDefaultPosition();
                     } else {
                         // Each limit starts at int.MaxValue, so a limit that GetLimits leaves
